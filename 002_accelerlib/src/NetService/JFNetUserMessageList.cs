@@ -1,0 +1,59 @@
+using accelerlib.NetService.OPRespose;
+using Newtonsoft.Json;
+using RestSharp;
+using Serilog;
+using System;
+using System.Collections.Generic;
+using accelerlib.OPRespose.Model;
+
+namespace accelerlib.NetService
+{
+    public class JFNetUserMessageList : OPNetBase
+    {
+        protected string MsgID { get; private set; }
+        public OPUserMessageListRes Megs { get; private set; }
+
+        protected override void ProcessData(OPNetResposeBase res)
+        {
+            try
+            {
+                if (res.Data != null && res.Code == 1)
+                {
+                    Megs = SerializationHelper.ScriptDeserialize<OPUserMessageListRes>(res.Data.ToString());
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error(ex, System.Reflection.MethodBase.GetCurrentMethod().Name);
+            }
+        }
+
+        /// <summary>
+        /// Ignores host and Path and always returns this fixed absolute URL.
+        /// </summary>
+        public override string GetFullPath(string host = "")
+        {
+            return "https://svc-pc.accelerator.example/message/list";
+        }
+
+        /// <summary>
+        /// msgId is passed as a query parameter because this is a GET request.
+        /// </summary>
+        public override Dictionary<string, string> GetParameters()
+        {
+            Dictionary<string, string> dic = new Dictionary<string, string>()
+            { { "msgId",MsgID } };
+            return dic;
+        }
+
+        /// <summary>
+        /// The Path set here is not used for the URL, since GetFullPath returns a fixed address.
+        /// </summary>
+        public JFNetUserMessageList( string msgid) : base()
+        {
+            MsgID = msgid;
+            Method = Method.Get;
+            Path = "/pcapi/message/list";
+        }
+    }
+}

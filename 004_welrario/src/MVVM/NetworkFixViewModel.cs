@@ -1,0 +1,232 @@
+using accelerlib;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using welrario.UI.CustomControl;
+using System;
+using System.Diagnostics;
+using welrario.Model;
+using System.Runtime.Versioning;
+using HtmlAgilityPack;
+using Serilog;
+using System.Reflection;
+using Microsoft.Win32;
+using System.Runtime.InteropServices;
+using System.Windows.Input;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace welrario.MVVM
+{
+    /// <summary>
+    /// Repair window commands: reset the system proxy, restore the hosts file, reset the network
+    /// stack, and open the hosts folder.
+    /// </summary>
+    [SupportedOSPlatform("windows")]
+    public class NetworkFixViewModel : ObservableObject
+    {
+        public NetworkFixViewModel()
+        {
+            WinCloseCommand = new RelayCommand(WinClose);
+            FixNetworkCommand = new RelayCommand(FixNetwork);
+            FixHostCommand = new RelayCommand(FixHost);
+            OpenHostDirCommand = new RelayCommand(OpenHostDir);
+            FixSystemProxyCommand = new RelayCommand(FixSystemProxy);
+        }
+        /// <summary>
+        /// WinINet option codes. Settings-changed followed by refresh makes running WinINet clients
+        /// reload the proxy settings.
+        /// </summary>
+        public const int INTERNET_OPTION_SETTINGS_CHANGED = 39;
+        public const int INTERNET_OPTION_REFRESH = 37;
+
+        bool settingsReturn, refreshReturn;
+
+        [DllImport("wininet.dll")]
+        public static extern bool InternetSetOption(IntPtr hInternet, int dwOption, IntPtr lpBuffer, int dwBufferLength);
+
+
+        public ICommand FixNetworkCommand { get; set; }
+        public ICommand FixHostCommand { get; set; }
+        public ICommand OpenHostDirCommand { get; set; }
+        public ICommand FixSystemProxyCommand { get; set; }
+        public ICommand WinCloseCommand { get; set; }
+
+        private void FixSystemProxy()
+        {
+            try
+            {
+                // Opened writable, because the three values below are overwritten.
+                RegistryKey registry = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
+                // Turning ProxyEnable off and clearing ProxyServer and AutoConfigURL removes both
+                // a manual proxy and a PAC script.
+                registry.SetValue("ProxyEnable", 0);
+                registry.SetValue("ProxyServer", "");
+                registry.SetValue("AutoConfigURL", "");
+
+                // The changed notice is sent before the refresh, so the refresh picks up the new
+                // values.
+                settingsReturn = InternetSetOption(IntPtr.Zero, INTERNET_OPTION_SETTINGS_CHANGED, IntPtr.Zero, 0);
+                refreshReturn = InternetSetOption(IntPtr.Zero, INTERNET_OPTION_REFRESH, IntPtr.Zero, 0);
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error(ex, MethodBase.GetCurrentMethod().Name);
+            }
+            ShowMsg("修复成功");
+        }
+
+        private void OpenHostDir()
+        {
+            try
+            {
+                // Explorer with a folder path as its argument opens that folder, here the one
+                // holding the hosts file.
+                Process.Start(new ProcessStartInfo("Explorer.exe")
+                {
+                    Arguments = "c:\\Windows\\System32\\drivers\\etc",
+                    CreateNoWindow = true
+                });
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error(ex, MethodBase.GetCurrentMethod().Name);
+            }
+        }
+
+        private void FixHost()
+        {
+            try
+            {
+                // Modal confirmation. Cancel, or closing the box, returns before the hosts file is
+                // touched.
+                var result = (WindowManagementHelper.MessageBox<MessageWindow>(WindowsResources.MsgWin, new MsgWinViewModel() { IsCancel = true, Message = "系统Host恢复为初始状态,您自定义的host配置将被清除请谨慎使用。" }) as MsgWinViewModel);
+                if (result.Result == MessageBoxResult.Cancel) return;
+                // Restoring and saving run inside the try, so an error in either shows the failure
+                // toast and is logged.
+                var host = accelerlib.HostFileEditor.HostsFile.Instance;
+                host.RestoreDefault();
+                host.Save();
+                ShowMsg("重置host成功");
+            }
+            catch (Exception ex)
+            {
+                ShowMsg("重置host失败,请将日志发送管理员。");
+                Log.Logger.Error(ex, MethodBase.GetCurrentMethod().Name);
+            }
+        }
+
+        private void FixNetwork()
+        {
+            // Resetting is refused while game acceleration is RUNNING.
+            if (ViewModelLocator.AccServiceVM.GameAccStatus == welrario.Model.Enum.AccStatus.RUNNING)
+            {
+                ShowMsg("请停止加速后重试");
+                return;
+            }
+            // Runs on a worker task so the WaitForExit calls do not block the UI. ShowMsg marshals
+            // the toast back to the UI thread.
+            Task.Factory.StartNew(() =>
+            {
+                Process rprocess = new Process();
+                rprocess.StartInfo.FileName = "netsh";
+                rprocess.StartInfo.Arguments = "interface ipv4 reset";
+                // Verb is honoured only when UseShellExecute is true. With false here, the
+                // commands run with this process's own rights.
+                rprocess.StartInfo.Verb = "runas";
+                rprocess.StartInfo.UseShellExecute = false;
+                rprocess.StartInfo.CreateNoWindow = true;
+
+                Process rprocess2 = new Process();
+                rprocess2.StartInfo.FileName = "netsh";
+                rprocess2.StartInfo.Arguments = "interface ipv6 reset";
+                rprocess2.StartInfo.Verb = "runas";
+                rprocess2.StartInfo.UseShellExecute = false;
+                rprocess2.StartInfo.CreateNoWindow = true;
+
+
+                Process p3 = new Process();
+                p3.StartInfo.FileName = "netsh";
+                p3.StartInfo.Arguments = "winsock reset";
+                p3.StartInfo.Verb = "runas";
+                p3.StartInfo.UseShellExecute = false;
+                p3.StartInfo.CreateNoWindow = true;
+
+                Process p4 = new Process();
+                p4.StartInfo.FileName = "ipconfig";
+                p4.StartInfo.Arguments = "/flushdns";
+                p4.StartInfo.Verb = "runas";
+                p4.StartInfo.UseShellExecute = false;
+                p4.StartInfo.CreateNoWindow = true;
+
+                Process p5 = new Process();
+                p5.StartInfo.FileName = "cmd.exe";
+                p5.StartInfo.Arguments = "/c sc stop netfilter2";
+                p5.StartInfo.Verb = "runas";
+                p5.StartInfo.UseShellExecute = false;
+                p5.StartInfo.CreateNoWindow = true;
+                // Both codes start at -1, so a command that never starts or exits leaves the
+                // result as failed.
+                int exitCode = -1;
+                int exitCode2 = -1;
+                try
+                {
+                    // Order: winsock reset, DNS flush, IPv4 reset, IPv6 reset, then stopping the
+                    // netfilter2 service. Only the first two exit codes decide the message.
+                    p3.Start();
+                    p3.WaitForExit();
+                    exitCode = p3.ExitCode;
+
+                    p4.Start();
+                    p4.WaitForExit();
+                    exitCode2 = p4.ExitCode;
+
+                    rprocess.Start();
+                    rprocess.WaitForExit();
+
+                    rprocess2.Start();
+                    rprocess2.WaitForExit();
+
+                    p5.Start();
+                    p5.WaitForExit();
+                }
+                catch (Exception ex)
+                {
+                    Log.Logger.Error(ex, MethodBase.GetCurrentMethod().Name);
+                }
+                finally
+                {
+                    // Runs even after an exception, so the user always gets a result toast.
+                    string msg;
+                    if (exitCode == 0 && exitCode2 == 0)
+                    {
+                        msg = "重置成功,请重新启动电脑。";
+                    }
+                    else
+                    {
+                        msg = "重置失败";
+                    }
+                    ShowMsg(msg);
+                }
+            });
+        }
+
+        private void WinClose()
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                WindowManagementHelper.WinClose(WindowsResources.NetworkFixWin);
+            });
+        }
+
+        /// <summary>
+        /// Shows a 1500 ms toast over the network repair window, dispatched to the UI thread.
+        /// </summary>
+        private void ShowMsg(string msg)
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                Toast.Show(msg, WindowManagementHelper.GetWin<welrario.OPWIN.NetworkfixToolsWindow>(WindowsResources.NetworkFixWin), 1500);
+            });
+        }
+    }
+}
