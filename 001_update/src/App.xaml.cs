@@ -11,7 +11,8 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.IO;
 using update.Tools;
-using updater.Model;
+using accelerlib;
+using accelerlib.NetService.Model;
 using Newtonsoft.Json;
 
 namespace update

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using updater.UI.Windows;
-using updater.Tools;
+using accelerlib;
 using update.ViewModel;
 using System.Threading;
 
@@ -31,7 +31,7 @@ namespace update
 
         private void Label_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.vendor.example"));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.vendor.example") { UseShellExecute = true });
         }
     }
 }

@@ -35,6 +35,10 @@ namespace accelerlib
     public enum PingProtocol
     {
         tcp,
-        icmp
+        icmp,
+
+        ICMP = icmp,
+
+        TCP = tcp
     }
 }

@@ -1,3 +1,4 @@
+using ExifLib;
 using SharpVectors.Converters;
 using SharpVectors.Renderers.Wpf;
 using System;
@@ -17,6 +18,15 @@ using System.Windows.Resources;
 
 namespace accelerlib
 {
+    /// <summary>
+    /// What GetImageFromURL does to a downloaded bitmap: Compress re-encodes it as a 200×200 JPEG.
+    /// </summary>
+    public enum ImageOperate
+    {
+        None,
+        Compress
+    }
+
     public class ImageStruct
     {
         // 图片适应大小结构体
@@ -161,7 +171,7 @@ namespace accelerlib
                 BitmapSource bitSrc = Imaging.CreateBitmapSourceFromHBitmap(ip, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 // GetHbitmap creates a GDI object that the garbage collector never frees. It is
                 // deleted once WPF has copied the pixels into bitSrc.
-                WinApiHepler.DeleteObject(ip);
+                WinApiHelper.DeleteObject(ip);
                 return bitSrc;
             }
         }
@@ -280,7 +290,7 @@ namespace accelerlib
                 // process working set after every load.
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
-                    WinApiHepler.SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
+                    WinApiHelper.SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
                 }
             }
         }
@@ -359,7 +369,7 @@ namespace accelerlib
             {
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
-                    WinApiHepler.SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
+                    WinApiHelper.SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
                 }
             }
         }
@@ -423,7 +433,7 @@ namespace accelerlib
                     Bitmap bitmap = new(System.Drawing.Image.FromStream(new MemoryStream(buffer)), 200, 200);
                     nint hbitmap = bitmap.GetHbitmap();
                     bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hbitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                    WinApiHepler.DeleteObject(hbitmap);
+                    WinApiHelper.DeleteObject(hbitmap);
                     bitmapSource.Freeze();
                     bitmap.Dispose();
                 }
@@ -800,7 +810,7 @@ namespace accelerlib
         /// <param name="path">Http资源url</param>
         /// <param name="defResourcePath">本地资源库Url</param>
         /// <returns></returns>
-        public static async Task<ImageSource> GetImageFromURL(string storePath, string path, string defResourcePath, bool local = false, bool md5_save = false, int PixelWidth = 0, int PixelHeight = 0)
+        public static async Task<ImageSource> GetImageFromURL(string storePath, string path, string defResourcePath, bool local = false, bool md5_save = false, int PixelWidth = 0, int PixelHeight = 0, ImageOperate operate = ImageOperate.None)
         {
             // Returns a frozen DrawingImage for SVG or a BitmapImage otherwise. Falls back to the
             // default resource when neither is produced, and returns null if everything fails.
@@ -851,6 +861,11 @@ namespace accelerlib
                                     await Application.Current.Dispatcher.InvokeAsync(() =>
                                     {
                                         bitmap = GetImageFromPath(net.LocalPath, PixelWidth, PixelHeight);
+                                        if (operate == ImageOperate.Compress && bitmap != null)
+                                        {
+                                            bitmap = BitmapSourceToBitmapImage(bitmap);
+                                            bitmap?.Freeze();
+                                        }
                                     }, System.Windows.Threading.DispatcherPriority.Background);
                                 }
                             }

@@ -57,8 +57,9 @@ namespace accelerlib
             try
             {
                 // Returns true when a mutex with this name already exists, in this or another
-                // process, and false when this call created it.
-                Mutex mutex = Mutex.OpenExisting(key);
+                // process, and false when this call created it. The probe handle is closed at
+                // once, so it does not keep the name alive after UnloadSingletonPattern.
+                using Mutex mutex = Mutex.OpenExisting(key);
                 if (!MutexPool.Exists(x => x.MutexKey == key))
                 {
                     MutexPool.Add(new MutexSource(false, key, out _));

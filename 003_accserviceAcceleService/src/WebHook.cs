@@ -81,7 +81,7 @@ namespace accservice.AcceleService
             try
             {
                 var cfg = config as WebHookConfig;
-                StringBuilder password = new StringBuilder();
+                StringBuilder password = new StringBuilder(1024);
                 var res = DecrytoString(cfg.password, password);
                 // This overwrites cfg.password in place, so calling Start twice with the same
                 // config would feed the already-processed value back into the native call.

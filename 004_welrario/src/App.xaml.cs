@@ -4,11 +4,8 @@ using welrario.MVVM;
 using welrario.MVVM.Model;
 using welrario.MVVM.Model.Enum;
 using welrario.Model.Enum;
-using welrario.MVVM.View;
-using welrario.MVVM.ViewModel;
 using welrario.OPWIN;
 using welrario.UI.Converter;
-using welrario.UI.Win;
 using Serilog;
 using Serilog.Configuration;
 using Serilog.Core;
@@ -20,6 +17,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -29,8 +27,8 @@ using System.Windows;
 using System.Windows.Threading;
 using WindowsFirewallHelper;
 using accelerlib.OpLog.Model;
-using accelerlib.Manager;
 using accelerlib.Model;
+using Alampy.ManagedMmkv;
 
 namespace welrario
 {
@@ -86,6 +84,82 @@ namespace welrario
 
     internal class EntryPoing
     {
+        /// <summary>
+        /// Name of the mutex that marks a running copy.
+        /// </summary>
+        private const string AppKey = "5D0C3F4E-7A8B-4C6E-9F21-3B7D2E8A1C54";
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern IntPtr FindWindowEx(IntPtr hWndParent, IntPtr hWndChildAfter, string lpszClass, string lpszWindow);
+
+        [DllImport("user32.dll")]
+        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
+
+        [DllImport("user32.dll")]
+        private static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            // First, so everything after it is logged. The log folder is relative to the current
+            // directory.
+            SetLog();
+            // A second start only wakes the running copy (its NativeWindow shows the main window).
+            if (MutexHelper.SingletonPattern(AppKey))
+            {
+                NotifyRunningInstance(AppMsgEnum.WM_ActivateWIN);
+                Serilog.Log.CloseAndFlush();
+                return;
+            }
+            ClearLogZip();
+            FireWallRulesAdd();
+
+            // The settings store and the request settings every net call reads (BIConfig keeps its
+            // defaults).
+            OPNetGlobalSetting.SetMmkv(new Mmkv(Path.Combine(AppHelper.GetConfigPath(), "settings.json")));
+            OPNetGlobalSetting.OPSettingIni(AppHelper.GetVersion(), AppHelper.GetProductName(),
+                app_channel: AppHelper.GetChannelNumber(),
+                app_ver_number: AppHelper.GetVersionNumber(),
+                user_id: OPNetGlobalSetting.MK.GetInt32OrDefault("user_rid", 0),
+                channel_name: AppHelper.GetChannel(),
+                second_channel_name: AppHelper.GetSecondChannel(),
+                original_channel_name: AppHelper.GetOriginalChannel());
+
+            // The NativeWindow (message target of J2/J3) and the UI dispatcher are set up here.
+            App app = new App();
+            Err_Hook(app);
+            app.Exit += App_Exit;
+            app.InitializeComponent();
+            // OnStartup shows the splash and runs the update check.
+            app.Run();
+        }
+
+        /// <summary>
+        /// Posts msg to the running copy's NativeWindow: the top-level windows captioned with the
+        /// company name that belong to a process of this program (its main window may carry the
+        /// same caption; it ignores the message).
+        /// </summary>
+        private static void NotifyRunningInstance(AppMsgEnum msg)
+        {
+            string processName = Process.GetCurrentProcess().ProcessName;
+            IntPtr hwnd = IntPtr.Zero;
+            while ((hwnd = FindWindowEx(IntPtr.Zero, hwnd, null, AppHelper.GetCompanyName())) != IntPtr.Zero)
+            {
+                GetWindowThreadProcessId(hwnd, out uint pid);
+                try
+                {
+                    if (Process.GetProcessById((int)pid).ProcessName == processName)
+                    {
+                        PostMessage(hwnd, (uint)msg, IntPtr.Zero, IntPtr.Zero);
+                    }
+                }
+                catch (ArgumentException)
+                {
+                    // The process has just ended.
+                }
+            }
+        }
+
         /// <summary>
         /// Starts at Information. Lowering this switch at runtime lets Debug and Verbose events
         /// through.

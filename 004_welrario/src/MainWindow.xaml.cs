@@ -6,10 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using accelerlib;
+using accelerlib.Model;
 using accelerlib.OpLog;
 using welrario.LangRes;
 using welrario.MVVM;
-using welrario.MVVM.ViewModels;
 using welrario.UI;
 using welrario.UI.Converter;
 using welrario.UI.Windows;
@@ -218,7 +218,7 @@ namespace welrario
 		{
 			switch (m.Msg)
 			{
-				case 0x80F1:
+				case (int)AppMsgEnum.WM_ActivateWIN:
 					// Until the locator is initialised and the main window has loaded, this
 					// message is dropped, not queued.
 					if (ViewModelLocator.IsInit && ViewModelLocator.MainVM.WinIsLoaded)
@@ -226,7 +226,7 @@ namespace welrario
 						ViewModelLocator.MainVM.ActivateMainWin();
 					}
 					break;
-				case 0x80F3:
+				case (int)AppMsgEnum.WM_CloseAPP:
 					try
 					{
 						Serilog.Log.Information("get msg exit app");

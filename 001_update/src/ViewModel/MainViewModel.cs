@@ -99,7 +99,7 @@ namespace update.ViewModel
         /// </summary>
         public MainViewModel()
         {
-            FileVersionInfo info = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
+            FileVersionInfo info = FileVersionInfo.GetVersionInfo(Environment.ProcessPath);
             Title = info.ProductName;
         }
 
@@ -110,9 +110,7 @@ namespace update.ViewModel
         {
             UpdateProgress(0, "下载更新包");
 
-            string path = Assembly.GetExecutingAssembly().CodeBase;
-            path = new Uri(path).LocalPath;
-            path = Path.GetDirectoryName(path);
+            string path = AppContext.BaseDirectory;
             Uri _uri = new Uri(InstallerURL);
 
             var str = _uri.Segments;
@@ -277,7 +275,7 @@ namespace update.ViewModel
                 {
                     if (closewin)
                     {
-                        WindowManagementHelper.WinClose("updater");
+                        accelerlib.WindowManagementHelper.WinClose("updater");
                     }
                 });
             }

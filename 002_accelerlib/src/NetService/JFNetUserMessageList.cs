@@ -29,11 +29,11 @@ namespace accelerlib.NetService
         }
 
         /// <summary>
-        /// Ignores host and Path and always returns this fixed absolute URL.
+        /// Ignores host and Path and always returns the message list URL on JFMessageHost.
         /// </summary>
         public override string GetFullPath(string host = "")
         {
-            return "https://svc-pc.accelerator.example/message/list";
+            return JFMessageHost.TrimEnd('/') + "/message/list";
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace accelerlib.NetService
         protected override void ProcessData(OPNetResposeBase res)
         {
             CodeType = res.Code;
-            if ((res.Data != null && res.Code == 1) || res.Code == 5)
+            if (res.Data != null && (res.Code == 1 || res.Code == 5))
             {
                 UserInfo = SerializationHelper.ScriptDeserialize<OPUserInfo>(res.Data.ToString());
                 if (res.Code == 1)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Runtime.Versioning;
@@ -56,6 +57,74 @@ namespace accelerlib.NetService
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, System.Reflection.MethodBase.GetCurrentMethod().Name);
+                Result = false;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Download kept on disk: a URL is saved once under the store folder (inside the config
+    /// folder) and read from there afterwards; a path to an existing file is used as it is.
+    /// Concurrent downloads of one file wait for the first through DownloadManager.FileLocks.
+    /// </summary>
+    public class NetDowloadStore : NetDowload
+    {
+        static readonly HttpClient client = new HttpClient() { Timeout = TimeSpan.FromSeconds(30) };
+
+        public string LocalPath { get; private set; }
+
+        public NetDowloadStore(string url, string storePath, bool md5_save = false) : base(url)
+        {
+            if (File.Exists(url))
+            {
+                LocalPath = url;
+                return;
+            }
+            var urlPath = new Uri(url).AbsolutePath;
+            var name = md5_save ? EncryptHelper.GetMD5String(url) + System.IO.Path.GetExtension(urlPath) : System.IO.Path.GetFileName(urlPath);
+            LocalPath = System.IO.Path.Combine(AppHelper.GetConfigPath(), storePath, name);
+        }
+
+        public override void Fire()
+        {
+            Task.Run(FireAsync).GetAwaiter().GetResult();
+        }
+
+        public override async Task FireAsync()
+        {
+            try
+            {
+                if (!File.Exists(LocalPath))
+                {
+                    var mine = new ManualResetEvent(false);
+                    var current = DownloadManager.FileLocks.GetOrAdd(LocalPath, mine);
+                    if (current != mine)
+                    {
+                        await Task.Run(() => current.WaitOne(TimeSpan.FromSeconds(60))).ConfigureAwait(false);
+                    }
+                    else
+                    {
+                        try
+                        {
+                            var data = await client.GetByteArrayAsync(Path).ConfigureAwait(false);
+                            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(LocalPath));
+                            var tmp = LocalPath + ".tmp";
+                            await File.WriteAllBytesAsync(tmp, data).ConfigureAwait(false);
+                            File.Move(tmp, LocalPath, true);
+                        }
+                        finally
+                        {
+                            DownloadManager.FileLocks.TryRemove(LocalPath, out _);
+                            mine.Set();
+                        }
+                    }
+                }
+                Stream = new System.IO.MemoryStream(await File.ReadAllBytesAsync(LocalPath).ConfigureAwait(false));
+                Result = true;
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error(ex, System.Reflection.MethodBase.GetCurrentMethod().Name + " " + Path);
                 Result = false;
             }
         }

@@ -2,7 +2,6 @@ using System;
 using Serilog;
 
 using accelerlib.NetService.OPRespose;
-using accelerlib.NetService.lib;
 namespace accelerlib.NetService
 {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Reflection;
 using Serilog;
 
 using accelerlib.NetService.OPRespose;
-using accelerlib.NetService.lib;
 
 namespace accelerlib.NetService
 {

@@ -4,7 +4,6 @@ using Serilog;
 
 using accelerlib.NetService.OPRespose;
 using accelerlib.NetService.Enum;
-using accelerlib.NetService.lib;
 
 namespace accelerlib.NetService
 {

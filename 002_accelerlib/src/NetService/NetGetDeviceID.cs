@@ -5,7 +5,6 @@ using Serilog;
 using accelerlib.NetService.Model;
 using accelerlib.NetService.OPRespose;
 using accelerlib.NetService.Enum;
-using accelerlib.NetService.lib;
 using System.Text;
 using System.Runtime.Versioning;
 
@@ -41,11 +40,11 @@ namespace accelerlib.NetService
             return base64_body;
         }
         /// <summary>
-        /// Uses a fixed absolute URL and ignores any host given to it.
+        /// Uses the fixed back-end address FixedHost and ignores any host given to it.
         /// </summary>
         public override string GetFullPath(string host = "")
         {
-            return "https://api-pc.gameservice.example/gw/user/device/init";
+            return FixedHost.TrimEnd('/') + "/gw/user/device/init";
         }
         public NetGetDeviceID() : base()
         {

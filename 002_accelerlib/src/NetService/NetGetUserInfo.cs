@@ -27,7 +27,7 @@ namespace accelerlib.NetService
             // It is built again on every send.
             var timestamp = TimeHelper.GetALNetTimestamp().ToString();
             var aeskey = AesKey;
-            var encryptTimestamp = lib.EncryptHelper.AesEncrypt(timestamp, aeskey);
+            var encryptTimestamp = EncryptHelper.AesEncrypt(timestamp, aeskey);
             return new OPGetUserInfoBody(encryptTimestamp);
         }
         public NetGetUserInfo() : base()

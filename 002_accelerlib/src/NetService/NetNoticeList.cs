@@ -31,7 +31,7 @@ namespace accelerlib.NetService
         public override object GetPostBody()
         {
             // The notice type is sent as its integer value, together with the current OS caption.
-            return new OPNoticeListBody(IsVip, (int)Type, lib.OSHelper.GetOSVersionAndCaption());
+            return new OPNoticeListBody(IsVip, (int)Type, OSHelper.GetOSVersionAndCaption());
         }
         public NetNoticeList(int isvip, NoticeType type = NoticeType.Top) : base()
         {

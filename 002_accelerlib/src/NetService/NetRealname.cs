@@ -1,7 +1,6 @@
 using Serilog;
 
 using accelerlib.NetService.OPRespose;
-using accelerlib.NetService.lib;
 
 namespace accelerlib.NetService
 {

@@ -1,4 +1,3 @@
-using accelerlib.NetService.lib;
 
 namespace accelerlib.NetService
 {

@@ -35,11 +35,11 @@ namespace accelerlib.NetService
             }
         }
         /// <summary>
-        /// The full URL is fixed here, so the host argument and Path are not used to build it.
+        /// The URL is fixed to MessageHost, so the host argument and Path are not used to build it.
         /// </summary>
         public override string GetFullPath(string host = "")
         {
-            string url =  $"https://svc-pc.gamespeed.example/message/list";
+            string url = MessageHost.TrimEnd('/') + "/message/list";
             return url;
         }
         public override Dictionary<string, string> GetParameters()

@@ -16,8 +16,7 @@ namespace accelerlib.NetService
         protected override void ProcessData(OPNetResposeBase res)
         {
             CodeType = res.Code;
-            // && binds tighter than ||, so code 5 deserializes res.Data without the null check.
-            if (res.Data != null && res.Code == 1 || res.Code == 5)
+            if (res.Data != null && (res.Code == 1 || res.Code == 5))
             {
                 UserInfo = SerializationHelper.ScriptDeserialize<OPUserInfo>(res.Data.ToString());
                 // Only code 1 stores the user ID and token; code 5 fills UserInfo alone.

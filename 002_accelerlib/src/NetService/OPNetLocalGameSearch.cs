@@ -82,7 +82,7 @@ namespace accelerlib.NetService
         /// </summary>
         public override string GetFullPath(string host = "")
         {
-            return "https://api-pc.gameservice.example/pcapi/client_pc/game/list/local";
+            return FixedHost.TrimEnd('/') + "/pcapi/client_pc/game/list/local";
         }
         public NetLocalGameSearchEx(List<object> local_games, List<string> local_game_shortcuts) : base()
         {

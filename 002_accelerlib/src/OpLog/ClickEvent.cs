@@ -27,7 +27,7 @@ public class ClickEvent :VoEvent
 /// </summary>
 public class NodeStartChange : VoEvent
 {
-    public NodeStartChange(string game_id, string game_name, string node_ip, string node_area, string after_node_ip, string after_node_area, string button_name, bool is_succeed, string switch_failure_reason, bool is_current_acc, bool is_auto_change) : base()
+    public NodeStartChange(string game_id, string game_name, string node_ip, string node_area, string after_node_ip, string after_node_area, string button_name, bool is_succeed, string switch_failure_reason, bool isAccSwitch, bool enterFromPre) : base()
     {
         opevent = "node_start_change";
         vo_params = SerializationHelper.GetSerialization(new
@@ -41,8 +41,8 @@ public class NodeStartChange : VoEvent
             button_name,
             is_succeed = is_succeed ? "是" : "否",
             switch_failure_reason,
-            is_current_acc = is_current_acc ? "是" : "否",
-            is_auto_change = is_auto_change ? "是" : "否"
+            is_current_acc = isAccSwitch ? "是" : "否",
+            is_auto_change = enterFromPre ? "是" : "否"
         }, Formatting.None);
 
         local_time_ms = TimeHelper.GetLocalTimestamp().ToString();
@@ -177,7 +177,7 @@ public class ClickButtonEvent : VoEvent
         opevent = "click_button";
         var current_page = info.current_page.GetDescription();
         var button_name = info.button_name.GetDescription();
-        var dialog_name = info.dialog_name == BIDialogName.None ? string.Empty : info.dialog_name.GetDescription();
+        var dialog_name = info.dialog_name == BIShowWindowType.none ? string.Empty : info.dialog_name.GetDescription();
         var button_function = info.button_function.GetDescription();
         var save_function = info.save_function?.ToList()?.Select(x => x.GetDescription());
         vo_params = SerializationHelper.GetSerialization(new

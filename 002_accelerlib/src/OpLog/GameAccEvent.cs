@@ -131,12 +131,12 @@ namespace accelerlib.OpLog
         }
 
         /// <summary>
-        /// Install event. kit_duration defaults to 0 and success to true, so callers that omit them
+        /// Install event. kit_duration defaults to 0 and result to true, so callers that omit them
         /// report a successful install with zero duration.
         /// </summary>
         public class GameInstall : VoEvent
         {
-            public GameInstall(GameInfoBase gameInfo, BIContentExpose bIContentExpose, BIGameAcquisitionType game_acquisition,BIGameInstallStatus bIGameInstall= BIGameInstallStatus.None,long kit_duration = 0,bool success= true, string failure_reason = "") : base()
+            public GameInstall(GameInfoBase gameInfo, BIContentExpose bIContentExpose, BIGameAcquisitionType game_acquisition,BIGameInstallStatus bIGameInstall= BIGameInstallStatus.None,long kit_duration = 0,bool result= true, string errormsg = "") : base()
             {
                 opevent = "game_install";
                 // gameInfo.Name is read directly, so a null gameInfo throws before the guarded
@@ -150,8 +150,8 @@ namespace accelerlib.OpLog
                             current_page =  bIContentExpose.current_page.GetDescription(),// 所在页面	首页；商店主页；我的游戏；游戏详情；野卡屏障指南；节点列表；VIP折扣专区；精选专题页
                             expose_row = bIContentExpose.expose_row,//展示位置行数
                             expose_column = bIContentExpose.expose_column,//展示位置列数
-                            failure_reason = failure_reason,//失败原因
-                            is_succeed = success ? "是" : "否",//是否成功
+                            failure_reason = errormsg,//失败原因
+                            is_succeed = result ? "是" : "否",//是否成功
                             operation_platform = "PC",//	操作平台
                             business_object_id = BIBusinessObjectHelper.Current.GetBusinessObjectStr(new BIGame {  ID = gameInfo?.ID })
 

@@ -265,7 +265,7 @@ namespace accservice.AcceleService.Controller
                         // since later lines are not needed.
                         if (!AppHelper.IsSuperMode)
                         {
-                            GameInstance.OutputDataReceived -= SiteInsance_OutputDataReceived;
+                            GameInstance.OutputDataReceived -= GameInsance_OutputDataReceived;
                             GameInstance.CancelOutputRead();
                         }
                     }

@@ -13,5 +13,9 @@ namespace accservice.AcceleService.Model
         SystemErrNotFoundPath = 5,
         NetFilterConflict = 6,
         NetFilterLEConflict = 7,
+        /// <summary>
+        /// Driver setup found nothing to report; the start goes on.
+        /// </summary>
+        None = 8,
     }
 }

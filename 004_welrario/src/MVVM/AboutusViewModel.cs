@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using accelerlib;
+using accelerlib.Extension;
 using accelerlib.NetService;
 using accelerlib.NetService.Model;
 using Serilog;

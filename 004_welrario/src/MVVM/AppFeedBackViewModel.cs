@@ -10,11 +10,12 @@ using System.Reflection;
 using System.Runtime.Versioning;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
+using System.IO;
 using welrario.Model;
 using welrario.OPWIN;
 using welrario.UI.CustomControl;
 using Newtonsoft.Json.Linq;
-using welrario.Extension;
+using accelerlib.Extension;
 
 namespace welrario.MVVM
 {
@@ -111,7 +112,7 @@ namespace welrario.MVVM
                             var up = new Qiniu.Storage.FormUploader(
                                      new Qiniu.Storage.Config
                                      {
-                                         Zone = Qiniu.Storage.Zone.ZoneCnEast,
+                                         Zone = new Qiniu.Storage.Zone(getqtoken.QiNiuToken.Upload),
                                          UseHttps = true,
                                          UseCdnDomains = true,
                                          ChunkSize = Qiniu.Storage.ChunkUnit.U2048K
@@ -232,7 +233,7 @@ namespace welrario.MVVM
                            var up = new Qiniu.Storage.FormUploader(
                            new Qiniu.Storage.Config
                            {
-                               Zone = Qiniu.Storage.Zone.ZoneCnEast,
+                               Zone = new Qiniu.Storage.Zone(getqtoken.QiNiuToken.Upload),
                                UseHttps = true,
                                UseCdnDomains = true,
                                ChunkSize = Qiniu.Storage.ChunkUnit.U2048K

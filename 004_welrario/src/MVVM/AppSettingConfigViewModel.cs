@@ -4,7 +4,6 @@ using accelerlib.OpLog;
 using accelerlib.OpLog.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using HelperIndex.Process;
 using Microsoft.Win32.TaskScheduler;
 using welrario.Model;
 using welrario.MVVM.Model.Enum;

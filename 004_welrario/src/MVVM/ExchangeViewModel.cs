@@ -3,7 +3,7 @@ using accelerlib.NetService;
 using accelerlib.NetService.Enum;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using welrario.Extension;
+using accelerlib.Extension;
 using welrario.Model;
 using welrario.OPWIN;
 using welrario.UI.CustomControl;
@@ -84,6 +84,7 @@ namespace welrario.MVVM
                                 ShowMsg(ExchangeCodeType.ASSIGN.GetDescription());
                                 break;
                             default: 
+                                ShowMsg(((ExchangeCodeType)cdkres.OPRes.Code).GetDescription());
                                 break;
                         }
                         
@@ -96,7 +97,7 @@ namespace welrario.MVVM
                 {
                     //兑换成功 刷新信息
                     await Task.Run(() => {
-                        ViewModelLocator.UserInfoVM.CheckUserInfo();
+                        ViewModelLocator.UserInfoVM.CheckUserInfo(false);
                     });
 
                     DispatcherHelper.CheckBeginInvokeOnUI(() => {

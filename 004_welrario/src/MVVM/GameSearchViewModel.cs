@@ -11,7 +11,6 @@ using welrario.OPWIN;
 using welrario.UI.Converter;
 using welrario.UI.ListBox;
 using welrario.UI.UIExtsion;
-using welrario.UI.UIExtsion.Entity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -130,6 +129,7 @@ namespace welrario.MVVM
             if (!current)
             {
                 SearchGames.CurrentPage = 0;
+                SearchGames.IsNext = true;
             }
 
             LoadGameStatus = true;

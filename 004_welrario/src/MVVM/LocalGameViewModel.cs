@@ -1,54 +1,16 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Expression.Blend.SampleData.SampleDataSource;
-using Microsoft.Expression.Drawing.Core;
-using Microsoft.Xaml.Behaviors.Layout;
-using welrario.Extension;
+using accelerlib.Extension;
 using welrario.Model;
 using welrario.Model.Enum;
-using welrario.Service;
 using welrario.UI.Command;
 using welrario.UI.Converter;
 using welrario.UI.CustomControl;
-using welrario.UI.ItemsControl;
 using welrario.UI.ListBox;
-using welrario.UI.Module.Locals;
-using welrario.UI.Module.UserGameDetail;
-using welrario.UI.Views;
-using welrario.UI.Widgets;
-using welrario.UI.Window;
-using welrario.WindowModel;
-using welrario.WindowModel.UserModel;
-using welrario.WindowModel.UserModel.Launch;
-using welrario.WindowModel.UserModel.Viewer;
-using welrario.WPFPage;
-using welrario.WPFPage.UserCenter;
-using welrario.WPFPage.UserCenter.Library;
-using welrario.WPFPage.UserCenter.Library.Local;
-using welrario.WPFPage.UserCenter.Library.Local.CallBack;
-using welrario.WPFPage.UserCenter.Viewer;
-using welrario.WPFPage.UserCenter.Viewer.List;
-using welrario.WPFPage.UserCenter.Viewer.User;
-using welrario.WPFPage.UserCenter.Viewer.User.Gift;
-using welrario.WPFPage.UserCenter.Viewer.User.Level;
-using welrario.WPFPage.UserCenter.Viewer.User.Ranking;
-using welrario.WPFPage.UserCenter.Viewer.User.Tools;
-using welrario.WPFPage.UserCenter.Viewer.User.Vip;
-using welrario.WPFPage.UserCenter.Viewer.User.Wechat;
-using welrario.WPFPage.UserCenter.Viewer.User.Wish;
-using welrario.WPFUI.Converter;
-using welrario.WPFUI.Widgets.NodeModule;
-using welrario.WPFUI.Widgets.Utils;
-
-
-using welrario.WPFUI.Widgets.Utils.Locals;
-using welrario.WPFUI.Widgets.Utils.Windows;
-using welrario.WPFUI.Widgets.WindowModel;
 using RestSharp;
 using accelerlib;
 using accelerlib.NetService;
 using accelerlib.NetService.Model;
-using accelerlib.NetService.Model.Eum;
 using accelerlib.OpLog;
 
 using accelerlib.OpLog.Model;
@@ -71,7 +33,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Newtonsoft.Json;
-using static welrario.Internal.Win32Helper;
 using accelerlib.GameLib;
 using accelerlib.GameLib.Core;
 using accelerlib.Comparer;
@@ -394,19 +355,19 @@ public class LocalGameViewModel : ObservableObject
                       // Games from other launcher types are not sent.
                       switch (launcher.Type)
                       {
-                          case LauncherType.STEAM:
+                          case LauncherType.steam:
                               platforms_games.Add(new { type = 4, appid = game.Id });
                               break;
-                          case LauncherType.EPIC:
+                          case LauncherType.epic:
                               platforms_games.Add(new { type = 7, appid = game.Id });
                               break;
-                          case LauncherType.Origin:
+                          case LauncherType.origin:
                               platforms_games.Add(new { type = 6, appid = game.Id });
                               break;
-                          case LauncherType.UPLAY:
+                          case LauncherType.ubi:
                               platforms_games.Add(new { type = 10, appid = game.Id });
                               break;
-                          case LauncherType.BATTLE_NET:
+                          case LauncherType.battle:
                               platforms_games.Add(new { type = 8, appid = game.Id });
                               break;
                       }
@@ -535,7 +496,7 @@ public class LocalGameViewModel : ObservableObject
                 currentgames.Remove(currentgames.First(x => x.ID == "-1"));
             }
 
-            var new_install_game = temp_games?.Except(currentgames, new GameInfoComparer()).ToList();
+            var new_install_game = temp_games?.Except<OPGameInfo>(currentgames, new GameInfoComparer()).ToList();
 
 
 
@@ -636,7 +597,8 @@ public class LocalGameViewModel : ObservableObject
     /// </summary>
     private async void UpdateLocalGameInfo()
     {
-        if (LocalGameInfoSource.Count == 1)
+        // Runs before the placeholder is added, so a count cannot tell whether games were saved.
+        if (!LocalGameInfoSource.Any(x => x.ID != "-1"))
         {
             return;
         }

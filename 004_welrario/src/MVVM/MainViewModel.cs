@@ -7,12 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using welrario.OPWIN;
-using accelerlib.RequestService;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using welrario.Model;
-using welrario.Model.UserInfoModels;
-using accelerlib.ApiModel;
 using System;
 using System.Linq;
 using welrario.UI.OFrame;
@@ -31,7 +28,7 @@ using welrario.UI.Button;
 using welrario.UI;
 using System.Runtime.Versioning;
 using System.Threading.Tasks;
-using welrario.Extension;
+using accelerlib.Extension;
 
 namespace welrario.MVVM
 {
@@ -208,7 +205,7 @@ namespace welrario.MVVM
             OPLogHelper.PostOpLog(new ClickButtonEvent(new BIButtonExposeInfo(BIAppPage.PAGE_USER_HOME, BIShowWindowType.window_main, BIControlType.MenuIcon, BIControlFunType.fun_menuIcon)), ViewModelLocator.UserInfoVM?.UserInfo);
             ImageButton? btnObj = btn.Source as ImageButton;
             // Which menu resource is shown depends on LoginState.
-            if (ViewModelLocator.UserInfoVM.LoginState == LoginState.Logout)
+            if (ViewModelLocator.UserInfoVM.LoginState == LoginStatus.UnLogin)
             {
                 btnObj.ContextMenu = App.Current.Resources["LoginMenu"] as ContextMenu;
             }

@@ -5,6 +5,7 @@ using welrario.UI.CustomControl;
 using System;
 using System.Diagnostics;
 using welrario.Model;
+using welrario.OPWIN;
 using System.Runtime.Versioning;
 using HtmlAgilityPack;
 using Serilog;
@@ -67,12 +68,13 @@ namespace welrario.MVVM
                 // values.
                 settingsReturn = InternetSetOption(IntPtr.Zero, INTERNET_OPTION_SETTINGS_CHANGED, IntPtr.Zero, 0);
                 refreshReturn = InternetSetOption(IntPtr.Zero, INTERNET_OPTION_REFRESH, IntPtr.Zero, 0);
+                ShowMsg("修复成功");
             }
             catch (Exception ex)
             {
+                ShowMsg("修复失败");
                 Log.Logger.Error(ex, MethodBase.GetCurrentMethod().Name);
             }
-            ShowMsg("修复成功");
         }
 
         private void OpenHostDir()

@@ -5,7 +5,7 @@ using accelerlib.NetService.Model;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using welrario.Extension;
+using accelerlib.Extension;
 using RestSharp;
 using Serilog;
 using System;

@@ -138,7 +138,7 @@ namespace welrario.MVVM
             {
                 LoadGames(CurrentTag,true,GamePlatformTag);
             }
-            var List = GetParentObject<CustomListBox>(item);
+            var List = item.GetParentObject<CustomListBox>();
             List.CheckItemsVisibility(GameExposeSource, BusinessObjectConverters.PlatformExposureConvereter(CurrentTag,GamePlatformTag).GetDescription(),BIAppPage._6_3_网游大厅_精选_分享);
         }
         /// <summary>

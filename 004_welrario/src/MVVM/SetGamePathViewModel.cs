@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using accelerlib.Extension;
 using welrario.Extension;
 using welrario.Model;
 using Serilog;

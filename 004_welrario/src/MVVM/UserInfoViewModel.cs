@@ -11,7 +11,7 @@ using accelerlib.OpLog.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
-using welrario.Extension;
+using accelerlib.Extension;
 using welrario.Model;
 using welrario.Model.Enum;
 using welrario.UI.Converter;
@@ -80,7 +80,7 @@ public class UserInfoViewModel : ObservableObject
             OPNetBase.HttpErrorEvent += new OPNetBase.HttpError(e =>
             {
                 if (e.StatusCode == HttpStatusCode.Unauthorized &&
-                    e.Path == "/user/check-user-info")
+                    e.Path == "/pcapi/user/check-user-info")
                 {
                     Task.Factory.StartNew(() =>
                     {

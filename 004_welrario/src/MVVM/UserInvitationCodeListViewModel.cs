@@ -111,7 +111,7 @@ public class UserInvitationCodeListViewModel : ObservableObject
                         var cl = new ConcurrentObservableCollection<CdkeyInfo>(res.CodeListRes.UnUsedList);
                         foreach (var item in cl)
                         {
-                            item.Enabled = res.CodeListRes.HasUsedList?.Exists(x => x.CdKey == item.CdKey) == false;
+                            item.Enabled = res.CodeListRes.HasUsedList?.Exists(x => x.CdKey == item.CdKey) != true;
                         }
 
                         CodeList = new ConcurrentObservableCollection<CdkeyInfo>(cl); 

@@ -161,7 +161,7 @@ public class UserLoginRegisterViewModel : ObservableObject
         {
             if (!string.IsNullOrWhiteSpace(userid))
             {
-                OPNetGlobalSetting.MK.TrySet("user_pw", clear_pw);
+                OPNetGlobalSetting.MK.TrySet("user_pw", "");
             }
         }
     }

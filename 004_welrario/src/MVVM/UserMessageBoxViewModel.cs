@@ -4,9 +4,8 @@ using accelerlib.NetService;
 using accelerlib.NetService.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using welrario.Extension;
 using welrario.Model;
-using welrario.Model.AccConfig;
+using welrario.Model.Enum;
 using Serilog;
 using System;
 using System.Collections.ObjectModel;
@@ -175,7 +174,7 @@ namespace welrario.MVVM
         /// </summary>
         private void CloseClear()
         {
-            if (ViewModelLocator.UserInfoVM.LoginState == ProfileItemStateEnum.Normal)
+            if (ViewModelLocator.UserInfoVM.LoginState == LoginStatus.Login)
             {
                 // 本地保存最大的ID
                 OPNetGlobalSetting.SetCurrentLastMsgID(ViewModelLocator.UserInfoVM.UserInfo.Rid!.ToString(), LastMsgID);
@@ -369,14 +368,12 @@ namespace welrario.MVVM
                 }
             }
 
-            if (ViewModelLocator.UserInfoVM.LoginState == ProfileItemStateEnum.Normal)
+            if (ViewModelLocator.UserInfoVM.LoginState == LoginStatus.Login)
             {
                 // 如果本地保存的消息存在 则一起处理
                 var remoteMsgs = OPNetGlobalSetting.GetCurrentUserLocalMsgs(ViewModelLocator.UserInfoVM.UserInfo.Rid!.ToString());
                 tmpUserMsg.AddRange(remoteMsgs!);
 
-                // 去重
-                tmpUserMsg = tmpUserMsg.Distinct(x => x.ID).ToList();
                 if (tmpUserMsgData != null)
                 {
                     // Only messages from this batch that are addressed to a user (Rid > 0) are
@@ -389,11 +386,13 @@ namespace welrario.MVVM
                 }
             }
 
+            // 去重
+            tmpUserMsg = tmpUserMsg.Distinct(x => x.ID).ToList();
 
             // 数据处理 处理完成后是新数据返回最新消息
             UserMessages = new(tmpUserMsg.OrderByDescending(x => int.Parse(x.ID)).ToList());
 
-            if (ViewModelLocator.UserInfoVM.LoginState == ProfileItemStateEnum.Normal)
+            if (ViewModelLocator.UserInfoVM.LoginState == LoginStatus.Login)
             {
                 // IDs must parse as int. The list is sorted by ID descending, so the first entry
                 // is the largest. For example, a newest ID of "15" against a local "12" sets
@@ -405,7 +404,7 @@ namespace welrario.MVVM
             }
 
             // 取最大值
-            if (ViewModelLocator.UserInfoVM.LoginState == ProfileItemStateEnum.Normal)
+            if (ViewModelLocator.UserInfoVM.LoginState == LoginStatus.Login)
             {
                 if (UserMessages?.Any() == true)
                 {

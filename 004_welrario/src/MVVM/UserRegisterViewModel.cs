@@ -336,7 +336,7 @@ namespace welrario.MVVM {
 
         private void JumpAgreement() {
             try {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://op.gg/userAgreement"));
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://op.gg/userAgreement") { UseShellExecute = true });
             }
             catch (Exception ex) {
                 // If the agreement page fails to open, the error is only logged and the user sees

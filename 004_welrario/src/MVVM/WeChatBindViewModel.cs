@@ -15,7 +15,6 @@ using System.Reflection;
 using welrario.MVVM.Model;
 using System.Runtime.Versioning;
 using welrario.UI.CustomControl;
-using welrariolib.DataHelper.JsonHelper;
 using Newtonsoft.Json;
 using accelerlib;
 using System.Security.Cryptography;
@@ -26,7 +25,6 @@ using accelerlib.NetService;
 using accelerlib.NetService.Model;
 using accelerlib.NetService.Enum;
 using static welrario.Model.WindowsResources;
-using static welrario.Model.Enum.MsgBoxEnum;
 using welrario.MVVM.Model.Enum;
 using System.Linq.Expressions;
 using RestSharp;
@@ -262,7 +260,10 @@ namespace welrario.MVVM
 
         public void ShowMsg(string msg)
         {
-            Toast.Show(msg, WindowManagementHelper.GetWin<OPWIN.LoginRegisterWindow>(WindowsResources.LoginRegister));
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                Toast.Show(msg, WindowManagementHelper.GetWin<OPWIN.LoginRegisterWindow>(WindowsResources.LoginRegister));
+            });
         }
 
         /// <summary>
@@ -356,8 +357,8 @@ namespace welrario.MVVM
         {
             try
             {
-                string url = "";
-                ProcessStartInfo processStartInfo = new ProcessStartInfo(url);
+                string url = "https://op.gg/userAgreement";
+                ProcessStartInfo processStartInfo = new ProcessStartInfo(url) { UseShellExecute = true };
                 Process.Start(processStartInfo);
             }
             catch (Exception e)

@@ -1,6 +1,6 @@
 using accelerlib;
 using System;
-using static welrario.Model.Enum;
+using accservice.Model.Enum;
 
 namespace welrario.Model
 {

@@ -1,4 +1,4 @@
-using welrario.Extension;
+using accelerlib.Extension;
 using System;
 using System.Collections.Generic;
 

@@ -1,13 +1,6 @@
-using welrario.ProductHelper;
-using welrario.Properties;
-using welrario.res;
-using welrario.UI.Controls;
-using welrario.UI.ICONS;
 using welrario.UI.Windows;
 using System.Windows;
 using System.Windows.Controls;
-using static welrario.ProductHelper.OPAppFeedBackHelper;
-using static welrario.res.StatusRes;
 
 namespace welrario.OPWIN
 {

@@ -1,5 +1,4 @@
 using welrario.UI.Windows;
-using welrario.vm;
 using System.Windows.Controls;
 
 namespace welrario.OPWIN

@@ -5,12 +5,6 @@ namespace welrario.OPWIN
     using System.Windows.Controls;
     using Miniblink;
     using welrario.UI.Windows;
-    using Qiniu.IO;
-    using Qiniu.IO.Model;
-    using Qiniu.Util;
-    using res;
-    using UI.Controls;
-    using UI.ICONS;
     using WpfMiniBlink;
     using Clipboard = System.Windows.Clipboard;
     using SaveFileDialog = Microsoft.Win32.SaveFileDialog;

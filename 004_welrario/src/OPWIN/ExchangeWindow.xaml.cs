@@ -1,9 +1,6 @@
-using welrario.ProductHelper;
 using welrario.UI.Windows;
 using System.Net.Http;
 using System.Windows;
-using Vc.Tools.CDKey.Sdks.Net.Http;
-using static welrario.vm.CdkViewModel;
 
 namespace welrario.OPWIN
 {

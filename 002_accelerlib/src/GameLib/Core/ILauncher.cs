@@ -5,24 +5,34 @@ using System.Threading;
 namespace accelerlib.GameLib.Core
 {
     /// <summary>
-    /// The numbers are set explicitly and do not follow declaration order. Compare members by
-    /// value, and keep each number when editing the list.
+    /// The numbers are the platform codes the back end uses (the local game search sends them and
+    /// game platform lists carry them). They do not follow declaration order.
     /// </summary>
     public enum LauncherType
     {
         steam = 4,
 
-        epic = 8,
+        epic = 7,
 
-        origin = 7,
+        origin = 6,
 
         rockstar = 11,
 
-        ubi = 6,
+        ubi = 10,
 
-        gog = 7,
+        gog = 9,
 
-        battle = 10
+        battle = 8,
+
+        STEAM = steam,
+
+        EPIC = epic,
+
+        Origin = origin,
+
+        UPLAY = ubi,
+
+        BATTLE_NET = battle
     }
 
     /// <summary>

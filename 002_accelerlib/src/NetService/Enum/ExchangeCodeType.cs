@@ -21,6 +21,24 @@ namespace accelerlib.NetService.Enum
         USEYOURSELF = 5,
 
         [Description("服务器错误")]
-        REGED = 7
+        REGED = 7,
+
+        [Description("成功")]
+        SUCCESS = 1,
+
+        [Description("兑换码有误")]
+        INVAILD = CodeERR,
+
+        [Description("参数错误")]
+        PARAMNULL = PERR,
+
+        [Description("重复使用")]
+        HASGAIN = REUSEERR,
+
+        [Description("自己使用自己兑换码")]
+        ASSIGN = USEYOURSELF,
+
+        [Description("兑换码长度不足")]
+        TOSHORT = 6
     }
 }

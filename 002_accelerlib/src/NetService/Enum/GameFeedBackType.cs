@@ -15,6 +15,10 @@ namespace accelerlib.NetService.Enum
         /// <summary>
         /// 游戏搜索页面
         /// </summary>
-        GameSearch = 2
+        GameSearch = 2,
+
+        加速反馈 = GameAcc,
+
+        游戏搜索 = GameSearch
     }
 }

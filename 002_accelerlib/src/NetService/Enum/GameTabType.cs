@@ -30,5 +30,18 @@ public enum GameTabType
     /// <summary>
     /// 平台/应用
     /// </summary>
-    platform_game
+    platform_game,
+
+    // Names the client uses; NONE is the tab of a platform tag (the platform list).
+    HOT = hot_game,
+
+    FREE = free_game,
+
+    NEW = new_game,
+
+    DOWN = down_game,
+
+    INLAND = inland_game,
+
+    NONE = platform_game
 }

@@ -8,7 +8,13 @@ namespace accelerlib.NetService.Enum
     public enum OPLOGINTYPE
     {
         PWD = 0,
-        SMS = 1
+        SMS = 1,
+
+        NORMAL = PWD,
+
+        PASSSWORD = PWD,
+
+        SINGLE = SMS
     }
 
     /// <summary>
@@ -27,6 +33,14 @@ namespace accelerlib.NetService.Enum
 
         PHONECBIND=5,
 
-        SMSSIGNI=6
+        SMSSIGNI=6,
+
+        register = SIGNIN,
+
+        Register = SIGNIN,
+
+        LOGIN_USED = SIGNIN,
+
+        REGISTER_USED = SMSSIGNI
     }
 }

@@ -4,7 +4,6 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using accelerlib.NetService.Model;
 using accelerlib.OpLog.Model;
-using accelerlib.Service;
 using Newtonsoft.Json;
 
 #endregion

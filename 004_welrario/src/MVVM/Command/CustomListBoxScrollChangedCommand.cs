@@ -72,6 +72,9 @@ namespace welrario.MVVM.Command
         private static void ScrollChangedCommand_Loaded(object sender, RoutedEventArgs e)
         {
             var scroolviewer = WPFUIHelper.GetChildObject<ScrollViewer>(sender as CustomListBox, "s");
+            // A list loaded again keeps the handler from its first load; removing it first keeps
+            // one call per scroll.
+            scroolviewer.ScrollChanged -= Scroolviewer_ScrollChanged;
             scroolviewer.ScrollChanged += Scroolviewer_ScrollChanged;
         }
 

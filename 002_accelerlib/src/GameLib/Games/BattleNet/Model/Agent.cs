@@ -159,6 +159,45 @@ namespace accelerlib.GameLib.Games.BattleNet.Model
         => Extensible.GetExtensionObject(ref __pbn__extensionData, createIfMissing);
     }
 
+    /// <summary>
+    /// Root message of the agent's product.db: one ProductInstall per installed product.
+    /// </summary>
+    [ProtoContract]
+    class Database : IExtensible
+    {
+        [ProtoMember(1, Name = @"productInstall")]
+        public List<ProductInstall> ProductInstalls { get; } = new List<ProductInstall>();
+        private IExtension __pbn__extensionData;
+        IExtension IExtensible.GetExtensionObject(bool createIfMissing)
+        => Extensible.GetExtensionObject(ref __pbn__extensionData, createIfMissing);
+    }
+
+    [ProtoContract]
+    class ProductInstall : IExtensible
+    {
+        [ProtoMember(1, Name = @"uid"), DefaultValue("")]
+        public string Uid { get; set; } = "";
+
+        [ProtoMember(2), DefaultValue("")]
+        public string productCode { get; set; } = "";
+
+        [ProtoMember(3, Name = @"settings")]
+        public UserSettings Settings { get; set; }
+        private IExtension __pbn__extensionData;
+        IExtension IExtensible.GetExtensionObject(bool createIfMissing)
+        => Extensible.GetExtensionObject(ref __pbn__extensionData, createIfMissing);
+    }
+
+    [ProtoContract]
+    class UserSettings : IExtensible
+    {
+        [ProtoMember(1), DefaultValue("")]
+        public string installPath { get; set; } = "";
+        private IExtension __pbn__extensionData;
+        IExtension IExtensible.GetExtensionObject(bool createIfMissing)
+        => Extensible.GetExtensionObject(ref __pbn__extensionData, createIfMissing);
+    }
+
     [ProtoContract]
     class DownloadSettings : IExtensible
     {

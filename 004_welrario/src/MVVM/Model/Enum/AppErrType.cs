@@ -1,0 +1,7 @@
+namespace welrario.MVVM.Model.Enum
+{
+    public enum AppErrType
+    {
+        None = 0,
+    }
+}
