@@ -67,9 +67,14 @@ namespace tests
 
         static string NewPhone() => "139" + Interlocked.Increment(ref phones).ToString("D8");
 
-        string SmsCode(string mobile, OPSMSTYPE type = OPSMSTYPE.SIGNIN)
+        string SmsCode(string mobile)
         {
-            new NetSendSMSCode(type, mobile).Fire();
+            new NetSendSMSCode(OPSMSTYPE.SIGNIN, mobile).Fire();
+            return LastCode(mobile);
+        }
+
+        string LastCode(string mobile)
+        {
             using var http = new HttpClient();
             var reply = JsonNode.Parse(http.GetStringAsync($"{server.Url}/stub/smscode?mobile={mobile}").Result);
             return (string)reply["data"]?["code"];
@@ -91,10 +96,11 @@ namespace tests
         [Fact]
         public void SendSmsCode_MakesACodeForThePhone()
         {
-            var net = Fire(new NetSendSMSCode(OPSMSTYPE.SIGNIN, NewPhone()));
+            var phone = NewPhone();
+            var net = Fire(new NetSendSMSCode(OPSMSTYPE.SIGNIN, phone));
 
             Assert.Equal(1, net.OPRes.Code);
-            Assert.Matches("^[0-9]{6}$", SmsCode(NewPhone()));
+            Assert.Matches("^[0-9]{6}$", LastCode(phone));
         }
 
         [Fact]

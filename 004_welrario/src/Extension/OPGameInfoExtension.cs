@@ -1,9 +1,12 @@
 using accelerlib.GameLib;
 using accelerlib.NetService.Model;
+using accservice.Model.Enum;
 using Serilog;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using welrario.Model;
 
 namespace welrario.Extension
 {
@@ -41,6 +44,29 @@ namespace welrario.Extension
                 Log.Warning(ex.Message);
             }
             return "";
+        }
+
+        /// <summary>
+        /// The acceleration modes of the game, read from Pattern as a comma-separated list of
+        /// AccModeType numbers in order of recommendation (e.g. "1,3"): PriorityLevel is the
+        /// position; numbers that name no mode, and Tap (no backend in this client), are skipped. A game with no usable Pattern gets WFP
+        /// alone, so the node window always has a mode to query nodes with.
+        /// </summary>
+        public static List<AccModeEntity> GetAccModes(this OPGameInfo gameInfo)
+        {
+            var modes = new List<AccModeEntity>();
+            foreach (var item in (gameInfo.Pattern ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            {
+                if (int.TryParse(item, out var type) && Enum.IsDefined(typeof(AccModeType), type) && type != (int)AccModeType.Tap && !modes.Any(x => (int)x.Type == type))
+                {
+                    modes.Add(new AccModeEntity() { Type = (AccModeType)type, PriorityLevel = modes.Count });
+                }
+            }
+            if (!modes.Any())
+            {
+                modes.Add(new AccModeEntity() { Type = AccModeType.WFP, PriorityLevel = 0 });
+            }
+            return modes;
         }
     }
 }

@@ -435,7 +435,9 @@ namespace welrario.MVVM
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
-                                    CurrentGameNode = nodes.First(x => x.GameNodeInfo.ID == ViewModelLocator.AccServiceVM.CurrentNodeInfo?.ID);
+                                    // The region may be listed without the running node's ID; the
+                                    // selection then stays as it is.
+                                    CurrentGameNode = nodes.FirstOrDefault(x => x.GameNodeInfo.ID == ViewModelLocator.AccServiceVM.CurrentNodeInfo?.ID) ?? CurrentGameNode;
                                 });
                             }
                             else
@@ -557,6 +559,8 @@ namespace welrario.MVVM
         {
 
             List<Task<LocalGameNode>> tasks = new List<Task<LocalGameNode>>();
+            // The node each task probes, by index, for logging a task still running at the cap.
+            var probed = new List<GameNodeInfo>();
             var effective_localNods = new List<LocalGameNode>();
             var localNods = new List<LocalGameNode>();
             // Protocol detection runs in the background and is not awaited. Each probe reads
@@ -603,6 +607,7 @@ namespace welrario.MVVM
                             };
                         });
                     tasks.Add(task);
+                    probed.Add(node);
                 }
                 Task[] taskArray = tasks.ToArray();
                 // The overall wait is capped at one second per input node, counted before
@@ -626,7 +631,7 @@ namespace welrario.MVVM
                     else
                     {
                         Log.Logger.Warning($"ping task ->{task.Id} dont completed");
-                        Log.Logger.Warning($"{task.Result.GameNodeInfo.IP.FormatIP()}:{task.Result.GameNodeInfo.Port} cannot connect");
+                        Log.Logger.Warning($"{probed[tasks.IndexOf(task)].IP.FormatIP()}:{probed[tasks.IndexOf(task)].Port} cannot connect");
                     }
                 }
                 // Rebuilds the result in the server's original order from the input list. Each
