@@ -5,7 +5,6 @@ using accelerlib.GameLib.Games.Origin;
 using accelerlib.GameLib.Games.Steam;
 using accelerlib.GameLib.Games.Ubisoft;
 using System.Collections.Generic;
-using System.Threading;
 
 namespace accelerlib.GameLib
 {
@@ -21,7 +20,7 @@ namespace accelerlib.GameLib
             this.options = options ?? new LauncherOptions();
         }
 
-        public IEnumerable<ILauncher> GetLaunchers(CancellationToken cancellationToken = default)
+        public IEnumerable<ILauncher> GetLaunchers()
         {
             var launchers = new List<ILauncher>
             {
@@ -33,7 +32,7 @@ namespace accelerlib.GameLib
             };
             foreach (var launcher in launchers)
             {
-                launcher.Refresh(cancellationToken);
+                launcher.Refresh();
             }
             return launchers;
         }
