@@ -24,7 +24,7 @@ namespace tests
 
         private readonly TcpListener echo = new TcpListener(IPAddress.Loopback, 0);
         private readonly Process ssServer;
-        private readonly int nodePort = FreePort();
+        private readonly int nodePort = BackendFixture.FreePort();
 
         public AccServiceTests()
         {
@@ -84,7 +84,7 @@ namespace tests
         [Fact]
         public void WfpStart_RelaysGameTrafficReportsFlowAndStopEndsHelpers()
         {
-            int local = FreePort();
+            int local = BackendFixture.FreePort();
             var flows = new ConcurrentQueue<GameFlowInfo>();
             EventHandler<GameFlowEventArgs> onFlow = (s, e) => flows.Enqueue(e.GameFlowInfo);
             NFController.GameFlowEvent += onFlow;
@@ -130,7 +130,7 @@ namespace tests
             var watch = Stopwatch.StartNew();
 
             // an ACL path with a space reaches opproxy as a stray argument
-            Assert.False(ss.Start(Node(FreePort()), null, "my game.acl"));
+            Assert.False(ss.Start(Node(BackendFixture.FreePort()), null, "my game.acl"));
 
             Assert.Equal(AppState.Stopped, ss.State);
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5));
@@ -255,15 +255,6 @@ namespace tests
             {
                 return false;
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

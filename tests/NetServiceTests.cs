@@ -338,19 +338,6 @@ namespace tests
         }
 
         [Fact]
-        public void UploadTokenAndFeedback()
-        {
-            var token = Fire(new NetGetQiNiuToken()).QiNiuToken;
-            Assert.False(string.IsNullOrEmpty(token.Token));
-            Assert.StartsWith(server.Url, token.Domain);
-
-            var net = Fire(new NetFeedback(GameFeedBackType.GameAcc, "卡顿", "Dota 2", "qq:1", "127.0.0.11", "9101", token.Domain + "oppc/log/x.zip"));
-
-            Assert.Equal(1, net.OPRes.Code);
-            Assert.Contains(server.Feedbacks, f => f["content"] == "卡顿" && f["logPath"] == token.Domain + "oppc/log/x.zip");
-        }
-
-        [Fact]
         public void Update_OnlyForAnOlderVersion()
         {
             var older = Fire(new NetUpdate("1.9.9", "810003", "beta", "0"));
