@@ -1,8 +1,8 @@
+using accelerlib;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace welrario.UI.OFrame
 {
@@ -81,28 +81,10 @@ namespace welrario.UI.OFrame
         {
             foreach (Window window in Application.Current.Windows)
             {
-                Frame frame = FindFrame(window);
+                Frame frame = WPFUIHelper.GetChildObject<Frame>(window, frameName);
                 if (frame != null)
                 {
                     return frame;
-                }
-            }
-            return null;
-        }
-
-        private Frame FindFrame(DependencyObject parent)
-        {
-            if (parent is Frame frame && frame.Name == frameName)
-            {
-                return frame;
-            }
-            int count = VisualTreeHelper.GetChildrenCount(parent);
-            for (int i = 0; i < count; i++)
-            {
-                Frame found = FindFrame(VisualTreeHelper.GetChild(parent, i));
-                if (found != null)
-                {
-                    return found;
                 }
             }
             return null;
