@@ -84,7 +84,6 @@ namespace welrario.MVVM
                                 ShowMsg(ExchangeCodeType.ASSIGN.GetDescription());
                                 break;
                             default: 
-                                ShowMsg(((ExchangeCodeType)cdkres.OPRes.Code).GetDescription());
                                 break;
                         }
                         

@@ -229,15 +229,10 @@ namespace welrario.MVVM
 
                     if (res1.CurrentRespose.IsSuccessful == true)
                     {
-                        if (res1.Res == null)
-                        {
-                            ShowMsg("获取手机号状态为空");
-                            return;
-                        }
                         if (res1.Res.IsRegister == 0)
                         {
                             GoRegisterPage();
-                            ShowMsg("账号不存在");
+                            ShowMsg("账号不存");
                             return;
                         }
                         else if (res1.Res.IsSetPwd == 0)

@@ -357,7 +357,7 @@ namespace welrario.MVVM
         {
             try
             {
-                string url = "https://op.gg/userAgreement";
+                string url = "";
                 ProcessStartInfo processStartInfo = new ProcessStartInfo(url) { UseShellExecute = true };
                 Process.Start(processStartInfo);
             }
