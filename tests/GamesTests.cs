@@ -34,6 +34,7 @@ namespace tests
         public GamesUploadTests(BackendFixture fixture)
         {
             server = fixture.Server;
+            Environment.SetEnvironmentVariable("QINIU_UPHOST", server.Url + "/upload");
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace update
                 string installPath = Encoding.UTF8.GetString(Convert.FromBase64String(model.InstallPath));
                 var updatePath = Encoding.UTF8.GetString(Convert.FromBase64String(model.TempUpdatePath));
                 if (model.WaitTime > 0)
-                    Process.GetProcessesByName("jf").ToList().ForEach(op =>
+                    Process.GetProcessesByName("op").ToList().ForEach(op =>
                     {
                         try
                         {
@@ -63,7 +63,7 @@ namespace update
                         catch { }
                     });
 
-                Process.GetProcessesByName("jf").ToList().ForEach(op =>
+                Process.GetProcessesByName("op").ToList().ForEach(op =>
                 {
                     try
                     {

@@ -114,9 +114,15 @@ namespace welrario
             ClearLogZip();
             FireWallRulesAdd();
 
-            // The settings store and the request settings every net call reads (BIConfig keeps its
-            // defaults).
+            // The settings store and the request settings every net call reads.
             OPNetGlobalSetting.SetMmkv(new Mmkv(Path.Combine(AppHelper.GetConfigPath(), "settings.json")));
+            // Back-end hosts from the store when it has them (README, "Run"); else the defaults stay.
+            var mk = OPNetGlobalSetting.MK;
+            OPNetBase.Host = mk.GetStringOrDefault("host", OPNetBase.Host);
+            OPNetBase.FixedHost = mk.GetStringOrDefault("fixed_host", OPNetBase.FixedHost);
+            OPNetBase.MessageHost = mk.GetStringOrDefault("message_host", OPNetBase.MessageHost);
+            OPNetBase.JFMessageHost = mk.GetStringOrDefault("jf_message_host", OPNetBase.JFMessageHost);
+            accelerlib.OpLog.BIConfig.Instance.SetConfig(host: mk.GetStringOrDefault("bi_host", ""));
             OPNetGlobalSetting.OPSettingIni(AppHelper.GetVersion(), AppHelper.GetProductName(),
                 app_channel: AppHelper.GetChannelNumber(),
                 app_ver_number: AppHelper.GetVersionNumber(),

@@ -14,13 +14,13 @@ namespace Qiniu.Storage
     /// </summary>
     public class Zone
     {
-        /// <param name="upHost">upload address, with or without a scheme</param>
-        public Zone(string upHost)
-        {
-            UpHost = upHost;
-        }
+        /// <summary>
+        /// East China. Stand-in: its upload address is the environment variable QINIU_UPHOST
+        /// (README: the back-end stand-in's /upload address).
+        /// </summary>
+        public static Zone ZoneCnEast => new Zone { UpHost = Environment.GetEnvironmentVariable("QINIU_UPHOST") ?? "" };
 
-        public string UpHost { get; }
+        public string UpHost { get; private set; }
     }
 
     public enum ChunkUnit

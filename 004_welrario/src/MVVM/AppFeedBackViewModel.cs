@@ -112,7 +112,7 @@ namespace welrario.MVVM
                             var up = new Qiniu.Storage.FormUploader(
                                      new Qiniu.Storage.Config
                                      {
-                                         Zone = new Qiniu.Storage.Zone(getqtoken.QiNiuToken.Upload),
+                                         Zone = Qiniu.Storage.Zone.ZoneCnEast,
                                          UseHttps = true,
                                          UseCdnDomains = true,
                                          ChunkSize = Qiniu.Storage.ChunkUnit.U2048K
@@ -233,7 +233,7 @@ namespace welrario.MVVM
                            var up = new Qiniu.Storage.FormUploader(
                            new Qiniu.Storage.Config
                            {
-                               Zone = new Qiniu.Storage.Zone(getqtoken.QiNiuToken.Upload),
+                               Zone = Qiniu.Storage.Zone.ZoneCnEast,
                                UseHttps = true,
                                UseCdnDomains = true,
                                ChunkSize = Qiniu.Storage.ChunkUnit.U2048K

@@ -194,6 +194,7 @@ namespace welrario.MVVM
                 GameAccStatus = AccStatus.RUNNING;
                 Log.Logger.Information($"acc started game->{game.ID} mode->{mode.Type} node->{node.IP.FormatIP()}:{node.Port} area->{area}");
                 nodeVM.SetGameLastNode(game, $"{node.IP}:{node.Port}", area, node.ID.ToString());
+                ViewModelLocator.LocalGameVM.InsertLocalGameInfo(game);
                 BeatTimer = new Timer(Beat, null, BeatInterval, BeatInterval);
                 OPLogHelper.PostOpLog(new GameAccEvent(new BIGameAcc(game, node, "started", area, true, "", handle_duration, 0, Protocol), op), ViewModelLocator.UserInfoVM?.UserInfo);
             }

@@ -22,17 +22,7 @@ namespace accelerlib.GameLib.Core
 
         gog = 9,
 
-        battle = 8,
-
-        STEAM = steam,
-
-        EPIC = epic,
-
-        Origin = origin,
-
-        UPLAY = ubi,
-
-        BATTLE_NET = battle
+        battle = 8
     }
 
     /// <summary>
