@@ -1,15 +1,23 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using accelerlib;
 using accelerlib.NetService;
 using accelerlib.NetService.Enum;
 using accelerlib.NetService.Model;
 using accelerlib.OpLog;
 using Alampy.ManagedMmkv;
 using backend;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
+using welrario.Model.Enum;
+using welrario.MVVM;
 
 namespace tests
 {
@@ -31,7 +39,21 @@ namespace tests
             OPNetBase.FixedHost = Server.Url;
             OPNetBase.MessageHost = Server.Url;
             BIConfig.Instance.SetConfig(host: Server.Url);
+            _ = ClientUserInfo.Value;
         }
+
+        /// <summary>
+        /// The client's user view model, where the client's static view-model accessors find it.
+        /// It is made with the fixture, as the client makes it at start, so its 401 handler (a token
+        /// refresh) is on in every test of the collection.
+        /// </summary>
+        public static readonly Lazy<UserInfoViewModel> ClientUserInfo = new Lazy<UserInfoViewModel>(() =>
+        {
+            var services = new ServiceCollection();
+            services.AddSingleton<UserInfoViewModel>();
+            Ioc.Default.ConfigureServices(services.BuildServiceProvider());
+            return Ioc.Default.GetRequiredService<UserInfoViewModel>();
+        });
 
         public static int FreePort()
         {
@@ -46,6 +68,50 @@ namespace tests
         {
             Server.Dispose();
             File.Delete(mmkvPath);
+        }
+    }
+
+    /// <summary>
+    /// Runs an async void method of the client the way its UI thread does: continuations run on
+    /// this thread in order, and an exception the method lets out is thrown from Run, not lost on
+    /// the thread pool.
+    /// </summary>
+    sealed class UiPump : SynchronizationContext
+    {
+        readonly BlockingCollection<(SendOrPostCallback Callback, object State)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
+        int operations;
+
+        public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
+
+        public override void OperationStarted() => Interlocked.Increment(ref operations);
+
+        public override void OperationCompleted()
+        {
+            if (Interlocked.Decrement(ref operations) == 0)
+            {
+                queue.CompleteAdding();
+            }
+        }
+
+        public static void Run(Action asyncVoid)
+        {
+            var previous = Current;
+            var pump = new UiPump();
+            SetSynchronizationContext(pump);
+            try
+            {
+                pump.OperationStarted();
+                asyncVoid();
+                pump.OperationCompleted();
+                foreach (var (callback, state) in pump.queue.GetConsumingEnumerable())
+                {
+                    callback(state);
+                }
+            }
+            finally
+            {
+                SetSynchronizationContext(previous);
+            }
         }
     }
 
@@ -159,12 +225,16 @@ namespace tests
             OPNetBase.HttpErrorEvent += handler;
             try
             {
+                var refreshes = Refreshes();
                 OPNetGlobalSetting.MK.TrySet("token", "not-a-token");
                 var net = Fire(new NetGetUserInfo());
 
                 Assert.Null(net.UserInfo);
                 Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
                 Assert.Equal("/pcapi/user/check-user-info", error.Path);
+                // the client answers the 401 with a refresh of that token in the background; it
+                // must reach the back end before a later test stores a token it could take
+                Assert.True(SpinWait.SpinUntil(() => Refreshes() > refreshes, 5000));
             }
             finally
             {
@@ -172,42 +242,95 @@ namespace tests
             }
         }
 
+        int Refreshes() => server.Requests.Count(p => p == "/pcapi/user/refreshtoken");
+
+        /// <summary>
+        /// Registers a user whose token is issued under the given lifetimes (use, refresh window).
+        /// </summary>
+        OPUserInfo RegisterWithTokenLifetimes(TimeSpan use, TimeSpan refresh)
+        {
+            server.TokenLifetime = use;
+            server.TokenRefreshLifetime = refresh;
+            try
+            {
+                return Register(NewPhone()).UserInfo;
+            }
+            finally
+            {
+                server.TokenLifetime = TimeSpan.FromDays(7);
+                server.TokenRefreshLifetime = TimeSpan.FromDays(30);
+            }
+        }
+
         [Fact]
-        public void RefreshToken_ReplacesTheToken_AndAnExpiredTokenGetsCode3()
+        public void RefreshToken_ExpiredTokenGets401AndTheClientKeepsTheRefreshedOne_PastTheWindowCode3()
         {
             var old = Register(NewPhone()).UserInfo.Token;
             Assert.Equal(1, Fire(new NetRefreshToken()).OPRes.Code);
             Assert.NotEqual(old, OPNetBase.Token);
             Assert.NotNull(Fire(new NetGetUserInfo()).UserInfo);
 
-            server.TokenLifetime = TimeSpan.Zero;
-            try
-            {
-                Register(NewPhone());
-                var expired = OPNetBase.Token;
-                Assert.Equal(3, Fire(new NetRefreshToken()).OPRes.Code);
-                Assert.Equal(expired, OPNetBase.Token);
-            }
-            finally
-            {
-                server.TokenLifetime = TimeSpan.FromDays(7);
-            }
+            // past its use lifetime, inside its refresh window: the client's user check gets 401,
+            // its 401 handler refreshes the token and the client keeps the new one
+            var rid = RegisterWithTokenLifetimes(TimeSpan.Zero, TimeSpan.FromDays(30)).Rid;
+            var expired = OPNetBase.Token;
+            BackendFixture.ClientUserInfo.Value.CheckUserInfo(false);
+            Assert.True(SpinWait.SpinUntil(() => OPNetBase.Token != expired, 5000));
+            var renewed = OPNetBase.Token;
+            Assert.NotEmpty(renewed);
+            Assert.Equal(rid, Fire(new NetGetUserInfo()).UserInfo.Rid);
+            Assert.Equal(renewed, OPNetBase.Token);
+
+            // past its refresh window too: code 3 and the token stays
+            RegisterWithTokenLifetimes(TimeSpan.Zero, TimeSpan.Zero);
+            var dead = OPNetBase.Token;
+            Assert.Equal(3, Fire(new NetRefreshToken()).OPRes.Code);
+            Assert.Equal(dead, OPNetBase.Token);
+        }
+
+        /// <summary>
+        /// What the client's hidden browser goes through with the back end's QR page while
+        /// UserWeChatLoginViewModel polls its URL for ?code=: the page reloads itself until the phone
+        /// scans at /stub/wxscan, then sends itself to the redirect address. Returns the URL the
+        /// browser ends on.
+        /// </summary>
+        string ScanInBrowser(string openId)
+        {
+            var qr = Fire(new NetGetWechatQR()).QRUrl;
+            var state = qr.Split('/').Last();
+            using var http = new HttpClient();
+            var page = http.GetStringAsync(qr).Result;
+            Assert.Contains("qrcode lightBorder", page);
+            Assert.Equal(qr, FollowRefresh(qr, page));
+            Assert.Null(RegexHelper.GetQueryString("code", qr));
+
+            Assert.True(http.GetAsync($"{server.Url}/stub/wxscan?state={state}&openid={openId}&nickname=wxnick").Result.IsSuccessStatusCode);
+
+            var redirect = FollowRefresh(qr, http.GetStringAsync(qr).Result);
+            using var landed = http.GetAsync(redirect).Result;
+            var url = landed.RequestMessage.RequestUri.AbsoluteUri;
+            Assert.Equal(state, RegexHelper.GetQueryString("state", url));
+            return url;
+        }
+
+        /// <summary>
+        /// Where the page's refresh sends the browser: the page itself when it names no URL.
+        /// </summary>
+        static string FollowRefresh(string pageUrl, string html)
+        {
+            var m = Regex.Match(html, "<meta http-equiv=\"refresh\" content=\"([^\"]*)\"", RegexOptions.IgnoreCase);
+            Assert.True(m.Success, "the page does not refresh");
+            var content = WebUtility.HtmlDecode(m.Groups[1].Value);
+            var at = content.IndexOf("url=", StringComparison.OrdinalIgnoreCase);
+            return at < 0 ? pageUrl : new Uri(new Uri(pageUrl), content.Substring(at + 4).Trim()).AbsoluteUri;
         }
 
         [Fact]
-        public void WeChat_QrUrl_CheckUnboundThenRegisterThenCheckBound()
+        public void WeChat_QrPageScannedThenCheckUnboundThenRegisterThenCheckBound()
         {
-            string Scan(string openId)
-            {
-                var url = Fire(new NetGetWechatQR()).QRUrl;
-                using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-                Assert.Contains("qrcode lightBorder", http.GetStringAsync(url).Result);
-                var scan = http.GetAsync($"{server.Url}/stub/wxscan?state={url.Split('/').Last()}&openid={openId}&nickname=wxnick").Result;
-                return System.Web.HttpUtility.ParseQueryString(scan.Headers.Location.Query)["code"];
-            }
             var openId = "wx-" + NewPhone();
 
-            var unbound = Fire(new NetWechatLoginCheck(Scan(openId)));
+            var unbound = Fire(new NetWechatLoginCheck(RegexHelper.GetQueryString("code", ScanInBrowser(openId))));
             Assert.Equal(5, unbound.CodeType);
             Assert.Equal(openId, unbound.UserInfo.OpenId);
             Assert.Equal("wxnick", unbound.UserInfo.WXNickName);
@@ -217,7 +340,7 @@ namespace tests
             Assert.Equal(OPCodeType.SC, bind.CodeType);
             Assert.Equal(bind.UserInfo.Token, OPNetBase.Token);
 
-            var bound = Fire(new NetWechatLoginCheck(Scan(openId)));
+            var bound = Fire(new NetWechatLoginCheck(RegexHelper.GetQueryString("code", ScanInBrowser(openId))));
             Assert.Equal(1, bound.CodeType);
             Assert.Equal(bind.UserInfo.Rid, bound.UserInfo.Rid);
             Assert.Equal(bound.UserInfo.Token, OPNetBase.Token);
@@ -306,13 +429,44 @@ namespace tests
         }
 
         [Fact]
-        public void UserMessages_NewerThanTheId()
+        public void UserMessages_LoggedInTheClientsPollGetsBroadcastAndOwnMessages()
         {
             var rid = Register(NewPhone()).UserInfo.Rid;
+            var user = BackendFixture.ClientUserInfo.Value;
+            try
+            {
+                // the client's login check; its last step, the jump to the logged-in page, needs
+                // WPF, which is not here
+                try
+                {
+                    user.CheckUserInfo(false);
+                }
+                catch (FileNotFoundException e) when (e.FileName.StartsWith("WindowsBase,"))
+                {
+                }
+                Assert.Equal(LoginStatus.Login, user.LoginState);
+                Assert.Equal(rid, user.UserInfo.Rid);
 
-            var msgs = Fire(new NetUserMessageList("2")).Megs.userMessages;
+                // the login's GetLocalUserMsgId comes after that page jump; for a new user it reads
+                // "0", the box's own start value
+                var box = new UserMessageBoxViewModel();
+                var getMsg = typeof(UserMessageBoxViewModel).GetMethod("GetMsg", BindingFlags.NonPublic | BindingFlags.Instance);
+                UiPump.Run(() => getMsg.Invoke(box, null));
 
-            Assert.Equal(rid, msgs.Single().UserTarget.Rid);
+                Assert.False(box.IsLoading);
+                var own = box.UserMessages.First();
+                Assert.Equal(rid, own.UserTarget.Rid);
+                Assert.Equal(new[] { own.ID, "2", "1" }, box.UserMessages.Select(m => m.ID));
+                Assert.All(box.UserMessages.Skip(1), m => Assert.Equal(0, m.UserTarget.Rid));
+                Assert.Same(own, box.CurrentSelectMsgInfo);
+                Assert.True(box.IsNewMsg);
+                Assert.Equal(new[] { own.ID }, OPNetGlobalSetting.GetCurrentUserLocalMsgs(rid.ToString()).Select(m => m.ID));
+            }
+            finally
+            {
+                user.LoginState = LoginStatus.UnLogin;
+            }
+
             OPNetGlobalSetting.ClearToken();
             Assert.Equal(new[] { "2" }, Fire(new NetUserMessageList("1")).Megs.userMessages.Select(m => m.ID));
         }

@@ -3,6 +3,8 @@
 // envelope computed from the request and from state kept in memory; the game catalogue, nodes,
 // notices, broadcast messages and latest client version come from data.json.
 // Stand-in-only paths (/stub/*): read the last SMS code of a phone, the WeChat QR page and its scan.
+// Tokens have a use lifetime and a longer refresh window: an expired token gets 401 on the user
+// info check but can still be swapped for a new one at refreshtoken until its window closes.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
@@ -40,10 +42,13 @@ namespace backend
         readonly object sync = new object();
         readonly JsonObject data;
         readonly List<Account> accounts = new List<Account>();
-        readonly Dictionary<string, (int Rid, long Expire)> tokens = new Dictionary<string, (int, long)>();
+        readonly Dictionary<string, (int Rid, long Expire, long RefreshUntil)> tokens = new Dictionary<string, (int, long, long)>();
         readonly Dictionary<string, string> smsCodes = new Dictionary<string, string>();
         readonly Dictionary<string, (string OpenId, string NickName)> wxCodes = new Dictionary<string, (string, string)>();
-        readonly HashSet<string> wxStates = new HashSet<string>();
+        /// <summary>
+        /// WeChat QR states handed out, each with the code of its scan (null until scanned).
+        /// </summary>
+        readonly Dictionary<string, string> wxStates = new Dictionary<string, string>();
         readonly Dictionary<string, string> devices = new Dictionary<string, string>();
         readonly List<CdKey> cdkeys = new List<CdKey>();
         readonly List<JsonObject> messages = new List<JsonObject>();
@@ -54,9 +59,19 @@ namespace backend
         public string Url => $"http://127.0.0.1:{Port}";
         public string AesKey { get; set; }
         /// <summary>
-        /// Lifetime of a token issued at login/register/refresh.
+        /// Use lifetime of a token issued at login/register/refresh; past it the token is refused
+        /// (401 on the user info check).
         /// </summary>
         public TimeSpan TokenLifetime { get; set; } = TimeSpan.FromDays(7);
+        /// <summary>
+        /// Refresh window of a token, from its issue: until it closes refreshtoken swaps the token
+        /// for a new one even when its use lifetime is over; after it refreshtoken answers code 3.
+        /// </summary>
+        public TimeSpan TokenRefreshLifetime { get; set; } = TimeSpan.FromDays(30);
+        /// <summary>
+        /// Paths of the requests received, in order of arrival.
+        /// </summary>
+        public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
         /// <summary>
         /// Bodies the analytics collector received.
         /// </summary>
@@ -129,6 +144,7 @@ namespace backend
                 var f = ReadFields(req, raw);
                 string token = req.Headers["access-token"];
                 Console.WriteLine($"{req.HttpMethod} {req.Url.PathAndQuery}");
+                Requests.Enqueue(path);
                 if (path.StartsWith("/files/") && req.HttpMethod == "GET")
                 {
                     if (Files.TryGetValue(Uri.UnescapeDataString(path.Substring("/files/".Length)), out var file))
@@ -244,7 +260,7 @@ namespace backend
                 case "/pcapi/user/wxloginauthQRcode":
                     {
                         var state = Guid.NewGuid().ToString("N");
-                        wxStates.Add(state);
+                        wxStates[state] = null;
                         return Reply(1, "ok", new JsonObject { ["url"] = $"{Url}/stub/wxqr/{state}" });
                     }
                 case "/pcapi/user/checkwxinfobycode":
@@ -282,12 +298,14 @@ namespace backend
                     }
                 case "/pcapi/user/refreshtoken":
                     {
-                        if (user == null)
+                        // an expired token is still refreshed inside its refresh window
+                        var owner = string.IsNullOrEmpty(token) || !tokens.TryGetValue(token, out var old) || old.RefreshUntil <= Now() ? null : accounts.Find(a => a.Rid == old.Rid);
+                        if (owner == null)
                         {
                             return Reply(3, "token失效");
                         }
                         tokens.Remove(token);
-                        var t = IssueToken(user);
+                        var t = IssueToken(owner);
                         return Reply(1, "ok", new JsonObject { ["token"] = t, ["expire"] = tokens[t].Expire });
                     }
                 case "/pcapi/user/check-user-info":
@@ -351,7 +369,13 @@ namespace backend
                         long.TryParse(f.Get("msgId"), out var since);
                         var rid = user?.Rid ?? 0;
                         var list = messages.Where(m => long.Parse((string)m["id"]) > since && ((int?)m["user_target"]?["rid"] ?? 0) is int r && (r == 0 || r == rid));
-                        return Reply(1, "ok", List("items", list.Select(m => m.DeepClone())));
+                        // every message carries user_target as the client reads it: a broadcast one rid 0
+                        return Reply(1, "ok", List("items", list.Select(m =>
+                        {
+                            var o = m.DeepClone().AsObject();
+                            o["user_target"] ??= new JsonObject { ["rid"] = 0 };
+                            return (JsonNode)o;
+                        })));
                     }
                 case "/pcapi/cdkey/get/list":
                     {
@@ -612,7 +636,7 @@ namespace backend
         string IssueToken(Account a)
         {
             var t = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLower();
-            tokens[t] = (a.Rid, Now() + (long)TokenLifetime.TotalSeconds);
+            tokens[t] = (a.Rid, Now() + (long)TokenLifetime.TotalSeconds, Now() + (long)TokenRefreshLifetime.TotalSeconds);
             return t;
         }
 
@@ -682,6 +706,11 @@ namespace backend
             }
         }
 
+        /// <summary>
+        /// The WeChat QR page the client shows in its browser. Like the real one it reloads itself
+        /// until it is scanned, then sends itself to the redirect address with code and state, where
+        /// the client reads the code from the browser's URL.
+        /// </summary>
         void QrPage(HttpListenerResponse res, string state)
         {
             if (state.EndsWith(".svg"))
@@ -691,43 +720,50 @@ namespace backend
                 return;
             }
             bool known;
+            string code;
             lock (sync)
             {
-                known = wxStates.Contains(state);
+                known = wxStates.TryGetValue(state, out code);
             }
             if (!known)
             {
                 Write(res, 404, "text/plain", Encoding.UTF8.GetBytes("QR expired"));
                 return;
             }
-            var html = $@"<!DOCTYPE html><html><head><meta charset=""utf-8""><title>微信登录</title></head><body>
+            var refresh = code == null ? "2" : HttpUtility.HtmlAttributeEncode($"0;url={Url}/stub/wxdone?code={code}&state={state}");
+            var html = $@"<!DOCTYPE html><html><head><meta charset=""utf-8""><meta http-equiv=""refresh"" content=""{refresh}""><title>微信登录</title></head><body>
 <div class=""wrp_code""><img class=""qrcode lightBorder"" src=""/stub/wxqr/{state}.svg""></div>
-<div id=""wx_after_scan"" style=""display:none"">扫描成功</div><div id=""wx_after_cancel"" style=""display:none"">您已取消本次登录</div>
-<form action=""/stub/wxscan"" method=""get""><input type=""hidden"" name=""state"" value=""{state}"">
+<div id=""wx_after_scan"" style=""display:{(code == null ? "none" : "block")}"">扫描成功</div><div id=""wx_after_cancel"" style=""display:none"">您已取消本次登录</div>
+<form action=""/stub/wxscan"" method=""get"" target=""_blank""><input type=""hidden"" name=""state"" value=""{state}"">
 openid <input name=""openid"" value=""wx-{state[..8]}""> nickname <input name=""nickname"" value=""微信用户""> <button>扫码</button></form>
 </body></html>";
             Write(res, 200, "text/html; charset=utf-8", Encoding.UTF8.GetBytes(html));
         }
 
         /// <summary>
-        /// The phone's side of a QR scan: maps a one-time code to the WeChat identity and sends the
-        /// browser to a URL carrying ?code=.
+        /// The phone's side of a QR scan: gives the state a one-time code mapped to the WeChat
+        /// identity; the QR page picks it up on its next reload.
         /// </summary>
         void WxScan(HttpListenerResponse res, System.Collections.Specialized.NameValueCollection q)
         {
-            string code;
+            bool ok;
             lock (sync)
             {
-                if (!wxStates.Remove(q["state"] ?? "") || string.IsNullOrWhiteSpace(q["openid"]))
+                var state = q["state"] ?? "";
+                ok = wxStates.TryGetValue(state, out var scanned) && scanned == null && !string.IsNullOrWhiteSpace(q["openid"]);
+                if (ok)
                 {
-                    Write(res, 400, "text/plain", Encoding.UTF8.GetBytes("bad scan"));
-                    return;
+                    var code = Guid.NewGuid().ToString("N");
+                    wxCodes[code] = (q["openid"], q["nickname"] ?? "");
+                    wxStates[state] = code;
                 }
-                code = Guid.NewGuid().ToString("N");
-                wxCodes[code] = (q["openid"], q["nickname"] ?? "");
             }
-            res.Redirect($"{Url}/stub/wxdone?code={code}&state={q["state"]}");
-            Write(res, 302, "text/plain", Array.Empty<byte>());
+            if (!ok)
+            {
+                Write(res, 400, "text/plain", Encoding.UTF8.GetBytes("bad scan"));
+                return;
+            }
+            Write(res, 200, "text/html; charset=utf-8", Encoding.UTF8.GetBytes("<!DOCTYPE html><html><head><meta charset=\"utf-8\"></head><body>扫码成功，请在电脑上继续</body></html>"));
         }
 
         static Dictionary<string, string> ReadFields(HttpListenerRequest req, byte[] raw)
