@@ -93,8 +93,8 @@ namespace welrario.MVVM
         }
 
         /// <summary>
-        /// Live traffic: the redirector's figures (WFP), or the local proxy's counters at each
-        /// beat (WEB).
+        /// Live traffic: the redirector's figures (WFP), or the local proxy's counters since the
+        /// session started, every second (WEB).
         /// </summary>
         private GameFlowInfo _CurrentGameFlowInfo = new GameFlowInfo();
         public GameFlowInfo CurrentGameFlowInfo
@@ -106,6 +106,8 @@ namespace welrario.MVVM
         private IAccService CurrentAccService;
         private DateTime StartTime;
         private Timer BeatTimer;
+        private Timer FlowTimer;
+        private long WebInBase, WebOutBase;
         private HistoricalFlowInfo LastFlow = new HistoricalFlowInfo();
         private DateTime LastFlowTime;
         private string GameDelay = "";
@@ -191,11 +193,18 @@ namespace welrario.MVVM
                 CurrentGameFlowInfo = new GameFlowInfo();
                 LastFlow = new HistoricalFlowInfo();
                 StartTime = LastFlowTime = DateTime.Now;
+                WebInBase = (CurrentAccService as WebHook)?.GetInFlow() ?? 0;
+                WebOutBase = (CurrentAccService as WebHook)?.GetOutFlow() ?? 0;
+                FlowTimer = new Timer(WebFlow, null, 1000, 1000);
                 GameAccStatus = AccStatus.RUNNING;
                 Log.Logger.Information($"acc started game->{game.ID} mode->{mode.Type} node->{node.IP.FormatIP()}:{node.Port} area->{area}");
                 nodeVM.SetGameLastNode(game, $"{node.IP}:{node.Port}", area, node.ID.ToString());
                 BeatTimer = new Timer(Beat, null, BeatInterval, BeatInterval);
                 OPLogHelper.PostOpLog(new GameAccEvent(new BIGameAcc(game, node, "started", area, true, "", handle_duration, 0, Protocol), op), ViewModelLocator.UserInfoVM?.UserInfo);
+                if (WebHook.GetSystemProxyStatus() && !WebHook.IsCurrentAccProxySetting($"127.0.0.1:{(CurrentAccService as WebHook)?.CurrentConfig.localPort}"))
+                {
+                    _ = AskClosingSystemProxy();
+                }
             }
             else
             {
@@ -230,6 +239,8 @@ namespace welrario.MVVM
             GameAccStatus = AccStatus.STOPPING;
             BeatTimer?.Dispose();
             BeatTimer = null;
+            FlowTimer?.Dispose();
+            FlowTimer = null;
             PostFlow();
             try
             {
@@ -376,6 +387,29 @@ namespace welrario.MVVM
             }
         }
 
+        /// <summary>
+        /// A system proxy other than this client's own (WEB's local port) is on: the box offers to
+        /// clear it and remembers the answer when "don't ask again" is ticked.
+        /// </summary>
+        private async Task AskClosingSystemProxy()
+        {
+            if (await ViewModelLocator.MsgBoxVM.ShowMsgWinAsync("检测到系统代理已开启，可能影响加速效果", "是否关闭系统代理？", isCancel: true, boxMsgType: MsgBoxMsgType.system_proxy) == System.Windows.MessageBoxResult.OK)
+            {
+                WebHook.ClosedProxy();
+            }
+        }
+
+        /// <summary>
+        /// WEB: the local proxy's counters less those at the session's start.
+        /// </summary>
+        private void WebFlow(object state)
+        {
+            if (CurrentAccService is WebHook webHook)
+            {
+                CurrentGameFlowInfo = new GameFlowInfo() { TotalInBytes = webHook.GetInFlow() - WebInBase, TotalOutBytes = webHook.GetOutFlow() - WebOutBase };
+            }
+        }
+
         private void Beat(object state)
         {
             try
@@ -402,10 +436,7 @@ namespace welrario.MVVM
             {
                 return;
             }
-            if (CurrentAccService is WebHook webHook)
-            {
-                CurrentGameFlowInfo = new GameFlowInfo() { TotalInBytes = webHook.GetInFlow(), TotalOutBytes = webHook.GetOutFlow() };
-            }
+            WebFlow(null);
             var flow = CurrentGameFlowInfo;
             var now = new HistoricalFlowInfo()
             {
