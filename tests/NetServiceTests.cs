@@ -43,7 +43,8 @@ namespace tests
         }
 
         /// <summary>
-        /// The client's user view model, where the client's static view-model accessors find it.
+        /// The client's user view model, where the client's static view-model accessors find it
+        /// beside the node and local-game ones (the latter needs WPF to be made).
         /// It is made with the fixture, as the client makes it at start, so its 401 handler (a token
         /// refresh) is on in every test of the collection.
         /// </summary>
@@ -51,6 +52,8 @@ namespace tests
         {
             var services = new ServiceCollection();
             services.AddSingleton<UserInfoViewModel>();
+            services.AddSingleton<GameNodeViewModel>();
+            services.AddSingleton<LocalGameViewModel>();
             Ioc.Default.ConfigureServices(services.BuildServiceProvider());
             return Ioc.Default.GetRequiredService<UserInfoViewModel>();
         });
