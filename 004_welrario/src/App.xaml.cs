@@ -26,6 +26,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using WindowsFirewallHelper;
+using accelerlib.OpLog;
 using accelerlib.OpLog.Model;
 using accelerlib.Model;
 using Alampy.ManagedMmkv;
@@ -122,7 +123,7 @@ namespace welrario
             OPNetBase.FixedHost = mk.GetStringOrDefault("fixed_host", OPNetBase.FixedHost);
             OPNetBase.MessageHost = mk.GetStringOrDefault("message_host", OPNetBase.MessageHost);
             OPNetBase.JFMessageHost = mk.GetStringOrDefault("jf_message_host", OPNetBase.JFMessageHost);
-            accelerlib.OpLog.BIConfig.Instance.SetConfig(host: mk.GetStringOrDefault("bi_host", ""));
+            BIConfig.Instance.SetConfig(host: mk.GetStringOrDefault("bi_host", ""));
             OPNetGlobalSetting.OPSettingIni(AppHelper.GetVersion(), AppHelper.GetProductName(),
                 app_channel: AppHelper.GetChannelNumber(),
                 app_ver_number: AppHelper.GetVersionNumber(),
