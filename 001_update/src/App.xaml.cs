@@ -102,6 +102,7 @@ namespace update
 
                 ViewModelLocator.Initialize();
                 ViewModelLocator.Main.InstallerURL = installerURL;
+                ViewModelLocator.Main.InstallerCheckSum = model.InstallerCheckSum;
 
                 if (string.IsNullOrEmpty(ViewModelLocator.Main.InstallerURL)
                     || !Uri.IsWellFormedUriString(ViewModelLocator.Main.InstallerURL, UriKind.RelativeOrAbsolute))

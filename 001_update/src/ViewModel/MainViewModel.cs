@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -146,6 +147,18 @@ namespace update.ViewModel
 
             UpdateProgress(50, "校验MD5中...");
             Thread.Sleep(3000);
+            string md5;
+            using (var stream = File.OpenRead(StorePath))
+                md5 = Convert.ToHexString(MD5.HashData(stream));
+            if (!string.Equals(md5, InstallerCheckSum, StringComparison.OrdinalIgnoreCase))
+            {
+                MessageInfo($"安装包校验失败请重新尝试.", Waiter);
+                ErrorHelper.ErrorPutting(new Exception("md5_error " + md5), "check_install", GlobalErrorType.error);
+                UpdateStatus = false;
+                Waiter.Waiter.WaitOne();
+                CloseUpdate();
+                return;
+            }
 
             UpdateProgress(55, "安装中...");
 
@@ -163,6 +176,11 @@ namespace update.ViewModel
             if (process.ExitCode != 0)
             {
                 ErrorHelper.ErrorPutting(new Exception("exit code ->" + process.ExitCode.ToString("X")), "install complete", GlobalErrorType.error);
+                InstallTimer.Stop();
+                MessageInfo($"安装失败请重新尝试.", Waiter);
+                Waiter.Waiter.WaitOne();
+                RollBack(true);
+                return;
             }
 
             while (InstallTimer.Enabled)
