@@ -100,9 +100,11 @@ namespace accservice.AcceleService
                     isVerboseLogging = false,
                 };
                 CurrentConfig = configuration;
-                // Handlers are added again on every start; Stop removes only one subscription, so
-                // starting twice without stopping leaves duplicate log lines.
+                // Removed before being added, so starting twice without stopping keeps one
+                // subscription each, which Stop removes.
+                Logging.ShadowsocksLogEvent -= Logging_ShadowsocksLogEvent;
                 Logging.ShadowsocksLogEvent += Logging_ShadowsocksLogEvent;
+                shadowsocksController.DomainRelayEvent -= ShadowsocksController_DomainRelayEvent;
                 shadowsocksController.DomainRelayEvent+= ShadowsocksController_DomainRelayEvent;
                 shadowsocksController.Start(configuration, cfg.Ruler,cfg.ZmHead);
                 Serilog.Log.Logger.Information($"site local port->{configuration.localPort} ip-> {configuration.configs.First().server.FormatIP()}:{configuration.configs.First().server_port}");
@@ -126,11 +128,13 @@ namespace accservice.AcceleService
         {
             try
             {
+                Logging.ShadowsocksLogEvent -= Logging_ShadowsocksLogEvent;
                 Logging.ShadowsocksLogEvent += Logging_ShadowsocksLogEvent;
                 var lp= CurrentConfig.localPort;
                 // Looks for a free port again, starting from the last one used, in case that port
                 // has been taken since.
                 CurrentConfig.localPort = NetworkHelper.GetAvailablePort(lp);
+                shadowsocksController.DomainRelayEvent -= ShadowsocksController_DomainRelayEvent;
                 shadowsocksController.DomainRelayEvent += ShadowsocksController_DomainRelayEvent;
                 shadowsocksController.Start(CurrentConfig, CurrentWebHookConfig.Ruler, CurrentWebHookConfig.ZmHead);
                 Log.Logger.Information("open webhook");
@@ -152,7 +156,7 @@ namespace accservice.AcceleService
         {
             try
             {
-                RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
+                using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
                 object value2 = registryKey.GetValue("AutoConfigURL");
                 object VENPROXYRegValue = registryKey.GetValue("ProxyEnable");
                 int.TryParse(VENPROXYRegValue?.ToString(), out int VENPROXYReg);
@@ -175,7 +179,7 @@ namespace accservice.AcceleService
         {
             try
             {
-                RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
+                using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
                 object proxyRegValue = registryKey.GetValue("ProxyServer");
                 if (string.IsNullOrWhiteSpace(proxyRegValue?.ToString()))
                 {
@@ -211,7 +215,7 @@ namespace accservice.AcceleService
         {
             try
             {
-                RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
+                using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
                 registryKey.SetValue("ProxyEnable", 0);
                 registryKey.SetValue("ProxyServer", "");
                 registryKey.SetValue("AutoConfigURL", "");

@@ -153,8 +153,8 @@ namespace accservice.AcceleService.Controller
                     GameInstance.BeginErrorReadLine();
                 }
                
-                // Polls every 10 ms for 1000 rounds, about ten seconds; a timeout returns false
-                // without stopping the processes.
+                // Polls every 10 ms for 1000 rounds, about ten seconds; a timeout stops the
+                // processes and returns false.
                 for (int x = 0; x < 1000; x++)
                 {
                     Thread.Sleep(10);
@@ -202,6 +202,7 @@ namespace accservice.AcceleService.Controller
                  
                 }
                 // Reached on timeout; the states may still be Starting.
+                Stop();
                 return false;
             }
             catch (Exception e)
