@@ -93,9 +93,9 @@ namespace welrario.MVVM
             // for page 2, and on success the counter becomes 3.
             var net = new NetGeGameTabDetail(type, GetCurentPage(type, platform), 100, platform);
             net.Fire();
-            // A failed or missing response leaves the page and IsNext unchanged, so the next call
-            // retries the same page.
-            if (net.CurrentRespose?.IsSuccessful??false)
+            // A failed or missing response, or one without a games list, leaves the page and
+            // IsNext unchanged, so the next call retries the same page.
+            if ((net.CurrentRespose?.IsSuccessful??false) && net.GamesRs?.Games != null)
             {
                 if (net.GamesRs?.Games?.Any()==false)
                 {
