@@ -273,6 +273,10 @@ namespace welrario.MVVM
                 ViewModelLocator.OPGameStoreVM.GetGames(tag_type,PlatformNameToKey(platformTag), current);
             });
             LoadGameStatus = false;
+            // A tab or platform chosen while this load ran has started its own load, which fills
+            // the list; this older one leaves it alone.
+            if (tag != CurrentTag || (tag_type == GameTabType.NONE && platformTag != GamePlatformTag))
+                return;
             var games = new ConcurrentObservableCollection<OPGameInfo>();
             games = ViewModelLocator.OPGameStoreVM.GetGameListTypeEntity(tag_type, PlatformNameToKey(platformTag)).OPGameInfoSource;
             // If nothing is cached, the games shown before stay bound. Otherwise a new collection
