@@ -210,6 +210,10 @@ namespace welrario.MVVM
             MsgSize = msg_size;
             SCMsgSize = sc_msg_size;
             EWMSource = ewmSource;
+            // An earlier message's answer and checkbox are not carried into this one.
+            Result = MessageBoxResult.Cancel;
+            NoPrompt = false;
+            NoPromptVisibility = Visibility.Collapsed;
             // 处理不再提示逻辑
             if (boxMsgType != MsgBoxMsgType.none)
             {
