@@ -151,11 +151,12 @@ namespace welrario.MVVM
                         DirectoryHelper.DeleteFolder(temp_log_path, false);
 
                         Log.Logger.Information(user_file_url);
-                        // Node details are appended to AccDescribe itself, so the text box shows
-                        // them and a second submit appends them again.
+                        // Node details are appended to the sent text only, so the text box and a
+                        // second submit keep the user's own words.
+                        var describe = AccDescribe;
                         if (ViewModelLocator.AccServiceVM?.CurrentNodeInfo != null)
                         {
-                            AccDescribe += $" 当前游戏加速线路id->{ViewModelLocator.AccServiceVM?.CurrentNodeInfo?.ID} " +
+                            describe += $" 当前游戏加速线路id->{ViewModelLocator.AccServiceVM?.CurrentNodeInfo?.ID} " +
                         $"区域->{ViewModelLocator.AccServiceVM?.CurrentNodeInfo?.Alias} " +
                         $"下载线路id->{ViewModelLocator.AccServiceVM?.CurrentDLNodeInfo?.ID} " +
                         $"下载线路区域->{ViewModelLocator.AccServiceVM?.CurrentDLNodeInfo?.Alias} " +
@@ -167,7 +168,7 @@ namespace welrario.MVVM
 
                         // AccServiceVM must be non-null here; only its members are null-checked.
                         var netFeedback = new NetFeedback(GameFeedBackType.加速反馈,
-                            AccDescribe, ViewModelLocator.AccServiceVM.CurrentAccGame?.Name, ContactInfo,
+                            describe, ViewModelLocator.AccServiceVM.CurrentAccGame?.Name, ContactInfo,
                             ViewModelLocator.AccServiceVM.CurrentNodeInfo?.IP,
                             ViewModelLocator.AccServiceVM.CurrentNodeInfo?.Port.ToString(),
                             user_file_url);
