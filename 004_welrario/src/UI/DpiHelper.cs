@@ -90,7 +90,8 @@ namespace welrario.UI
 				else
 				{
 					var result = NativeMethods.SetProcessDPIAware();
-					return result == 0;
+					// Non-zero is success.
+					return result != 0;
 				}
 			}
 
