@@ -408,6 +408,7 @@ namespace welrario
             TaskScheduler.UnobservedTaskException += (sender, err) =>
             {
                 var error = err.Exception;
+                Log.Logger.Error(error, "unobserved_task");
                 // Marking the exception observed makes the runtime treat it as handled.
                 err.SetObserved();
             };
