@@ -917,7 +917,7 @@ public class LocalGameViewModel : ObservableObject
                     content_type = BIContentType.GAME.GetDescription(),
                     expose_site = BIExposureSite.LIBRARY_LIST.GetDescription(),
                     expose_row = "1",
-                    expose_column = (page_data.IndexOf(gameFile)).ToString(),
+                    expose_column = (page_data.IndexOf(gameFile) + 1).ToString(),
                     is_accelerating = ViewModelLocator.AccServiceVM.GameAccStatus is AccStatus.RUNNING && ViewModelLocator.AccServiceVM.CurrentAccGame?.ID == gameFile?.ID,
                 };
                 ExposeList.Add(GameExpose);
