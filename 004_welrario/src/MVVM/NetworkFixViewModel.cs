@@ -57,7 +57,7 @@ namespace welrario.MVVM
             try
             {
                 // Opened writable, because the three values below are overwritten.
-                RegistryKey registry = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
+                using RegistryKey registry = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
                 // Turning ProxyEnable off and clearing ProxyServer and AutoConfigURL removes both
                 // a manual proxy and a PAC script.
                 registry.SetValue("ProxyEnable", 0);
@@ -129,7 +129,7 @@ namespace welrario.MVVM
             // the toast back to the UI thread.
             Task.Factory.StartNew(() =>
             {
-                Process rprocess = new Process();
+                using Process rprocess = new Process();
                 rprocess.StartInfo.FileName = "netsh";
                 rprocess.StartInfo.Arguments = "interface ipv4 reset";
                 // Verb is honoured only when UseShellExecute is true. With false here, the
@@ -138,7 +138,7 @@ namespace welrario.MVVM
                 rprocess.StartInfo.UseShellExecute = false;
                 rprocess.StartInfo.CreateNoWindow = true;
 
-                Process rprocess2 = new Process();
+                using Process rprocess2 = new Process();
                 rprocess2.StartInfo.FileName = "netsh";
                 rprocess2.StartInfo.Arguments = "interface ipv6 reset";
                 rprocess2.StartInfo.Verb = "runas";
@@ -146,21 +146,21 @@ namespace welrario.MVVM
                 rprocess2.StartInfo.CreateNoWindow = true;
 
 
-                Process p3 = new Process();
+                using Process p3 = new Process();
                 p3.StartInfo.FileName = "netsh";
                 p3.StartInfo.Arguments = "winsock reset";
                 p3.StartInfo.Verb = "runas";
                 p3.StartInfo.UseShellExecute = false;
                 p3.StartInfo.CreateNoWindow = true;
 
-                Process p4 = new Process();
+                using Process p4 = new Process();
                 p4.StartInfo.FileName = "ipconfig";
                 p4.StartInfo.Arguments = "/flushdns";
                 p4.StartInfo.Verb = "runas";
                 p4.StartInfo.UseShellExecute = false;
                 p4.StartInfo.CreateNoWindow = true;
 
-                Process p5 = new Process();
+                using Process p5 = new Process();
                 p5.StartInfo.FileName = "cmd.exe";
                 p5.StartInfo.Arguments = "/c sc stop netfilter2";
                 p5.StartInfo.Verb = "runas";
