@@ -118,8 +118,8 @@ namespace welrario.MVVM
             Log.Logger.Information("debug  app update");
             try
             {
-                // This is a relative path, so it is checked against the current working directory.
-                if (!File.Exists("updater.exe"))
+                // Checked in the install folder, where the copy below takes it from.
+                if (!File.Exists(Path.Combine(AppContext.BaseDirectory, "updater.exe")))
                 {
                     Log.Logger.Warning("not found updater.exe");
                     MessageBox.Show("未发现更新程序");
@@ -162,7 +162,7 @@ namespace welrario.MVVM
 
             var str_bulider = new StringBuilder();
             str_bulider.Append($"\"{json_str}\"");
-            var p = new Process();
+            using var p = new Process();
             Directory.CreateDirectory(temp_publicpath);
 
             string source_file = Path.Combine(dir, "updater.exe");
