@@ -187,7 +187,7 @@ namespace welrario.MVVM
             {
                 System.Windows.Media.RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.Default;
             }
-            var ts = new TaskService();
+            using var ts = new TaskService();
             string taskname = GetStartingTaskName();
             // The task is reconciled on every save, not just when AutoStartup changed, so a task
             // removed outside the app is recreated.
@@ -217,7 +217,7 @@ namespace welrario.MVVM
         [SupportedOSPlatform("windows")]
         private void AddStartingTask()
         {
-            var ts = new TaskService();
+            using var ts = new TaskService();
             // Create a new task definition and assign properties
             var td = ts.NewTask();
             td.RegistrationInfo.Description = AppHelper.GetProductName() + "开机启动";
