@@ -276,7 +276,7 @@ namespace welrario.MVVM
                                           , true
                                           , ""
                                           , false,
-                                          CurrentGameInfo == null),
+                                          CurrentGameInfo != null),
                                       ViewModelLocator.UserInfoVM.UserInfo);
             }
             // The window closes on every path except cancellation.
