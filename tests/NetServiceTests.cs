@@ -464,6 +464,10 @@ namespace tests
                 Assert.Same(own, box.CurrentSelectMsgInfo);
                 Assert.True(box.IsNewMsg);
                 Assert.Equal(new[] { own.ID }, OPNetGlobalSetting.GetCurrentUserLocalMsgs(rid.ToString()).Select(m => m.ID));
+
+                // the next poll has nothing newer: the broadcast messages, kept nowhere else, stay
+                UiPump.Run(() => getMsg.Invoke(box, null));
+                Assert.Equal(new[] { own.ID, "2", "1" }, box.UserMessages.Select(m => m.ID));
             }
             finally
             {

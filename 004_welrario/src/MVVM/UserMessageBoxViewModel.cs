@@ -355,15 +355,15 @@ namespace welrario.MVVM
             NetUserMessageList req = task.Result;
             System.Collections.Generic.List<UserMessageInfo> tmpUserMsg = [];
             var tmpUserMsgData = req.Megs?.userMessages;
+            tmpUserMsg.AddRange(UserMessages.ToList());
 
             if (req.CurrentRespose?.IsSuccessful ?? false)
             {
                 // Server results count only when the call succeeded and returned at least one
-                // message; they are then appended to the current list. Otherwise the list is
-                // rebuilt from local messages alone, or is empty when logged out.
+                // message; they are then appended to the current list. Otherwise the current
+                // list stays as it is (with the local messages when logged in).
                 if (req.Megs is not null && req.Megs.userMessages?.Any() == true)
                 {
-                    tmpUserMsg.AddRange(UserMessages.ToList());
                     tmpUserMsg.AddRange(tmpUserMsgData!);
                 }
             }
