@@ -362,6 +362,26 @@ namespace tests
         }
 
         [Fact]
+        public void RealName_ClientCheckWhileAutoLoginRunsIsNotPassed()
+        {
+            var user = BackendFixture.ClientUserInfo.Value;
+            var userInfo = typeof(UserInfoViewModel).GetProperty("UserInfo");
+            var (state, info) = (user.LoginState, user.UserInfo);
+            try
+            {
+                // as at start while the auto-login runs: logging in, no user yet
+                user.LoginState = LoginStatus.Logging;
+                userInfo.SetValue(user, null);
+                Assert.False(user.CheckUserRealAuth());
+            }
+            finally
+            {
+                user.LoginState = state;
+                userInfo.SetValue(user, info);
+            }
+        }
+
+        [Fact]
         public void GameTab_PlainTabAndPlatformTab()
         {
             var free = Fire(new NetGeGameTabDetail(GameTabType.free_game, 0, 100)).GamesRs.Games;

@@ -199,7 +199,8 @@ public class UserInfoViewModel : ObservableObject
     /// <returns>True if user is authenticated, false otherwise</returns>
     public bool CheckUserRealAuth()
     {
-        if (!CheckUserLoginStatus())
+        // while the auto-login runs (Logging) there is no user yet
+        if (!CheckUserLoginStatus() || UserInfo == null)
         {
             return false;
         }
@@ -305,7 +306,7 @@ public class UserInfoViewModel : ObservableObject
 
         if (uiapi.CurrentRespose?.IsSuccessful ?? false)
         {
-            if (uiapi.OPRes.Code == 1)
+            if (uiapi.OPRes?.Code == 1)
             {
                 SetUserInfo(uiapi.UserInfo, auto_login);
 
