@@ -229,6 +229,11 @@ namespace welrario.MVVM
 
                     if (res1.CurrentRespose.IsSuccessful == true)
                     {
+                        if (res1.Res == null)
+                        {
+                            ShowMsg("获取手机号状态为空");
+                            return;
+                        }
                         if (res1.Res.IsRegister == 0)
                         {
                             GoRegisterPage();
@@ -270,7 +275,7 @@ namespace welrario.MVVM
 
                     if (res.CurrentRespose?.IsSuccessful == true)
                     {
-                        if (res.OPRes.Code != 1)
+                        if (res.OPRes?.Code != 1)
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -415,6 +420,7 @@ namespace welrario.MVVM
             }
 
             var spare = TimeSpan.FromSeconds(59);
+            smsTimer?.Stop();
             smsTimer = new DispatcherTimer(TimeSpan.FromSeconds(1), DispatcherPriority.Normal, (sender, e) =>
             {
                 if (spare == TimeSpan.Zero)
@@ -444,6 +450,8 @@ namespace welrario.MVVM
                     if (res1.Res == null)
                     {
                         ShowMsg("获取手机号状态为空");
+                        SMSBtnStr = "重新发送";
+                        smsTimer.Stop();
                         return;
                     }
                     if (LoginMode != UserLoginMode.SMS || res1.Res.IsRegister != 0)//如果登录状态为密码登录，或者手机号已注册
@@ -454,6 +462,8 @@ namespace welrario.MVVM
                 else
                 {
                     ShowMsg("获取手机号状态失败");
+                    SMSBtnStr = "重新发送";
+                    smsTimer.Stop();
                     return;
                 }
             }
@@ -471,7 +481,7 @@ namespace welrario.MVVM
                 var netSMSCode = rest.Result;
                 if (netSMSCode.CurrentRespose?.IsSuccessful == true)
                 {
-                    if (netSMSCode.OPRes.Code != 1)
+                    if (netSMSCode.OPRes?.Code != 1)
                     {
                         ShowMsg(netSMSCode.OPRes?.Msg);
                         return;
