@@ -130,7 +130,7 @@ namespace welrario.MVVM {
                 if (op.CurrentRespose?.IsSuccessful ?? false) {
                     // Code 1 is the only success code. SetUserInfo runs before the event is posted
                     // so the event carries the new user, and the window closes last.
-                    if (op.OPRes.Code == 1) {
+                    if (op.OPRes?.Code == 1) {
                         DispatcherHelper.CheckBeginInvokeOnUI(() => {
                             ViewModelLocator.LoginRegisterVM.SaveUserIDPW(UserID, Password, op.UserInfo.Rid);
                             ViewModelLocator.UserInfoVM.SetUserInfo(op.UserInfo,true);
@@ -144,7 +144,7 @@ namespace welrario.MVVM {
                     else {
                         // For 100001, the entered phone and password go to the login page with rid
                         // 0 and that page opens. The server message toast below is still shown.
-                        if (op.OPRes.Code == 100001) {
+                        if (op.OPRes?.Code == 100001) {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 //是普通登录后返回改 换回账号 密码 到登录页
                                 ViewModelLocator.LoginRegisterVM.SaveUserIDPW(UserID, Password, 0);
@@ -249,6 +249,7 @@ namespace welrario.MVVM {
             TimeSpan time = TimeSpan.FromSeconds(59);
             // The timer runs on the application dispatcher, so its ticks set SMSBtnStr on the UI
             // thread.
+            smsTimer?.Stop();
             smsTimer = new DispatcherTimer(TimeSpan.FromSeconds(1), DispatcherPriority.Normal, new EventHandler((sender, e) => {
                 if (time == TimeSpan.Zero) {
                     SMSBtnStr = ("重新发送");
@@ -269,7 +270,7 @@ namespace welrario.MVVM {
                 // A server refusal (any code other than 1) only shows the server message, and the
                 // countdown keeps running.
                 if (op.CurrentRespose?.IsSuccessful ?? false) {
-                    if (op.OPRes.Code == 1) {
+                    if (op.OPRes?.Code == 1) {
                         ShowMsg("发送成功！");
                     }
                     else {

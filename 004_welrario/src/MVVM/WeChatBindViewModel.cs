@@ -192,7 +192,7 @@ namespace welrario.MVVM
                 // registration.
                 if (res.CurrentRespose?.IsSuccessful ?? false)
                 {
-                    if (res.OPRes.Code != 1)
+                    if (res.OPRes?.Code != 1)
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -281,6 +281,7 @@ namespace welrario.MVVM
             // each, and the last shows 1. The 60th tick sets the resend text and stops the timer.
             TimeSpan time = TimeSpan.FromSeconds(59);
             // Runs on the application dispatcher, so the tick can set SMSBtnStr directly.
+            smsTimer?.Stop();
             smsTimer = new DispatcherTimer(new TimeSpan(0, 0, 1), DispatcherPriority.Normal, (object o, EventArgs e) =>
             {
                 if (time == TimeSpan.Zero)
@@ -312,7 +313,7 @@ namespace welrario.MVVM
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
-                        if (res.OPRes.Code != 1)
+                        if (res.OPRes?.Code != 1)
                         {
                             Toast.Show(res.OPRes?.Msg, WindowManagementHelper.GetWin<OPWIN.LoginRegisterWindow>(WindowsResources.LoginRegister));
                         }
