@@ -202,13 +202,13 @@ public class UserInvitationCodeListViewModel : ObservableObject
                 Clipboard.SetDataObject(
                 "亲爱的小伙伴，给你一个DradevoPC版限量激活码，激活码为：" + item.CdKey +
                 "，客户端下载地址：https://www.dradevo.example");
+                ShowMsg("复制成功快去分享给小伙伴吧！");
+                return;
             }
             catch
             {
                 Thread.Sleep(10);
             }
         }
-
-        ShowMsg("复制成功快去分享给小伙伴吧！");
     }
 }
