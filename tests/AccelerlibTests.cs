@@ -62,6 +62,20 @@ namespace tests
         }
 
         [Fact]
+        public void SavingLocalMessagesBeforeAnyReadKeepsOtherUsersStoredMessages()
+        {
+            // a cache read empty, as at a start, and user 21's messages stored by an earlier run
+            OPNetGlobalSetting.MK.TrySet("user_msgs", "[]");
+            OPNetGlobalSetting.GetCurrentUserLocalMsgs("21");
+            OPNetGlobalSetting.MK.TrySet("user_msgs", "[{\"rid\":\"21\",\"msg_list\":[{\"id\":\"4\"}]}]");
+
+            OPNetGlobalSetting.SetCurrentUserLocalMsgs("22", new List<UserMessageInfo> { new UserMessageInfo { ID = "3" } });
+
+            Assert.Equal(new[] { "4" }, OPNetGlobalSetting.GetCurrentUserLocalMsgs("21").Select(m => m.ID));
+            Assert.Equal(new[] { "3" }, OPNetGlobalSetting.GetCurrentUserLocalMsgs("22").Select(m => m.ID));
+        }
+
+        [Fact]
         public void ClearTokenLogsOut()
         {
             OPNetGlobalSetting.MK.TrySet("token", "abc");

@@ -140,8 +140,8 @@ namespace accelerlib.NetService
         }
 
         /// <summary>
-        /// Cache shared by the get and set methods for local messages. The set method only sees
-        /// stored messages after the get method has filled it.
+        /// Cache shared by the get and set methods for local messages. While it is empty, the set
+        /// method fills it from storage itself.
         /// </summary>
         static List<Model.LocalUsertMsgInfo> LocalUserMsgList = new List<Model.LocalUsertMsgInfo>();
         public static List<Model.UserMessageInfo> GetCurrentUserLocalMsgs(string user_id)
@@ -176,6 +176,16 @@ namespace accelerlib.NetService
         }
         public static void SetCurrentUserLocalMsgs(string user_id, List<Model.UserMessageInfo> msgs)
         {
+            // An empty cache has not read the stored messages yet; they are loaded first, so the
+            // write below keeps every other user's.
+            if (LocalUserMsgList?.Any() == false)
+            {
+                MK.TryGetString("user_msgs", out string stored);
+                if (string.IsNullOrWhiteSpace(stored) == false)
+                {
+                    LocalUserMsgList = SerializationHelper.ScriptDeserialize<List<Model.LocalUsertMsgInfo>>(stored);
+                }
+            }
             // If the cache is null, this test is not false, so the code takes the merge branch.
             if (LocalUserMsgList?.Any(x => x.RID == user_id) == false)
             {
