@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace accelerlib
@@ -52,6 +53,7 @@ namespace accelerlib
         /// </summary>
         /// <param name="key"></param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static bool SingletonPattern(string key)
         {
             try
@@ -81,6 +83,7 @@ namespace accelerlib
         /// 卸载单实例
         /// </summary>
         /// <param name="key"></param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void UnloadSingletonPattern(string key)
         {
             Mutex mutex;
@@ -109,7 +112,7 @@ namespace accelerlib
         {
             try
             {
-                if (!SingletonPattern(key))
+                if (SingletonPattern(key))
                     return true;
                 // The key is released only after action and the extra sleep finish. The thread is
                 // a background thread and does not keep the process alive.
@@ -127,7 +130,7 @@ namespace accelerlib
             }
             catch (Exception)
             {
-                return false;
+                return true;
             }
         }
 
