@@ -190,7 +190,7 @@ namespace accelerlib
                 enc.Save(__out);
                 // A GDI+ Bitmap built from a stream needs that stream for its lifetime. Copying
                 // into __bm detaches the result before __out is disposed.
-                Bitmap __tstbm = new(__out);
+                using Bitmap __tstbm = new(__out);
                 Bitmap __bm = new(__tstbm);
                 return __bm;
             }
@@ -211,7 +211,7 @@ namespace accelerlib
                 System.Drawing.Point point;//图片的开始坐标
                 // Works on a clone, so the caller's bitmap is left untouched and remains the
                 // caller's to dispose.
-                Bitmap bitmap = (Bitmap)bmp.Clone();
+                using Bitmap bitmap = (Bitmap)bmp.Clone();
                 ImageStruct.FitSizeTable fbxs;
                 if (!outsize)
                 {
@@ -228,7 +228,7 @@ namespace accelerlib
                 // The output is always exactly dsw × dsh, whatever the source size.
                 Bitmap output = new(dsw, dsh);
                 output.SetResolution(300, 300);
-                Graphics g = Graphics.FromImage(output);
+                using Graphics g = Graphics.FromImage(output);
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                 g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
                 g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -322,7 +322,9 @@ namespace accelerlib
                     if (isrotation)
                     {
                         // Orientation is read only for JPEG files; other formats load as stored.
-                        if (System.Drawing.Image.FromStream(fileStream).RawFormat.Equals(ImageFormat.Jpeg))
+                        // The format is read from the copy, as fileStream is already at its end.
+                        using System.Drawing.Image format = System.Drawing.Image.FromStream(new MemoryStream(buffer));
+                        if (format.RawFormat.Equals(ImageFormat.Jpeg))
                         {
                             try
                             {
@@ -418,7 +420,7 @@ namespace accelerlib
             FileStream stream = null;
             try
             {
-                stream = new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
+                stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 byte[] buffer = new byte[stream.Length];
                 stream.Read(buffer, 0, buffer.Length);
                 // Only the first frame's embedded thumbnail is used. DelayCreation avoids decoding
@@ -430,7 +432,8 @@ namespace accelerlib
                 {
                     // Without an embedded thumbnail, the whole image is decoded and squeezed to
                     // 200 × 200, ignoring the aspect ratio. Only this path freezes the result.
-                    Bitmap bitmap = new(System.Drawing.Image.FromStream(new MemoryStream(buffer)), 200, 200);
+                    using System.Drawing.Image image = System.Drawing.Image.FromStream(new MemoryStream(buffer));
+                    Bitmap bitmap = new(image, 200, 200);
                     nint hbitmap = bitmap.GetHbitmap();
                     bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hbitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                     WinApiHelper.DeleteObject(hbitmap);
@@ -712,6 +715,8 @@ namespace accelerlib
             bitImage.StreamSource = memoryStream;
             bitImage.EndInit();
             bitImage.Freeze();
+            // The decode above read the stream to its end; the caller reads it from the start.
+            memoryStream.Position = 0;
             return memoryStream;
         }
 
