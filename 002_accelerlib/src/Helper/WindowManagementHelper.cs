@@ -39,7 +39,7 @@ namespace accelerlib
                 }
                 if (!string.IsNullOrWhiteSpace(ownerKey))
                 {
-                    Window owner = WinSource.Find(x => x.Name == ownerKey).Win;
+                    Window owner = WinSource.Find(x => x.Name == ownerKey)?.Win;
                     if (owner != null)
                     {
                         win.Owner = owner;

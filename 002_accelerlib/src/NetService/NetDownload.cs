@@ -50,7 +50,7 @@ namespace accelerlib.NetService
         {
             try
             {
-                WebClient myWebClient = new WebClient();
+                using WebClient myWebClient = new WebClient();
                 byte[] myDataBuffer = myWebClient.DownloadData(Path);
                 Stream = new System.IO.MemoryStream(myDataBuffer);
             }

@@ -25,9 +25,8 @@ public class BIGameStart : BIObBase
         current_node = nodeInfo;
         bIGame = new BIGame { ID = _id.ToString() };
         bINode = new BINode { ID = nodeInfo == null ? "" : nodeInfo.ID.ToString() };
-        // gameInfo is dereferenced here without a null check, so a null game throws despite the
-        // null-tolerant lines above.
-        game_name = gameInfo.Name;
+        // A null game leaves the name null.
+        game_name = gameInfo?.Name;
         this.start_situation = start_situation;
         // Only an explicit true counts as an internal start; a null start info falls to the
         // private type.
