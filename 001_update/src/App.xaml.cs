@@ -40,9 +40,9 @@ namespace update
             if (MutexHelper.SingletonPattern(EntryPoint.Unique))
                 return;
 
-            bool cuh = false;
+            bool forceUpdate = false;
 
-            if (args != null && args.Length == 1 || cuh)
+            if (args != null && args.Length == 1 || forceUpdate)
             {
                 UpdaterModel model = SerializationHelper.ScriptDeserialize<UpdaterModel>(args[0]);
                 string installerURL = Encoding.UTF8.GetString(Convert.FromBase64String(model.InstallerURL));
@@ -53,10 +53,10 @@ namespace update
                     {
                         try
                         {
-                            string ss = System.IO.Path.GetDirectoryName(op.MainModule.FileName);
-                            if (System.IO.Path.GetFullPath(ss) == System.IO.Path.GetFullPath(installPath))
+                            string runPath = System.IO.Path.GetDirectoryName(op.MainModule.FileName);
+                            if (System.IO.Path.GetFullPath(runPath) == System.IO.Path.GetFullPath(installPath))
                             {
-                                LogHelper.WriteLog("found isntall path exe is run path ->" + ss + " first waitforexit", localLogPath, LogLevel.Info, 1024 * 1024 * 5, true, "nk", true, true);
+                                LogHelper.WriteLog("found isntall path exe is run path ->" + runPath + " first waitforexit", localLogPath, LogLevel.Info, 1024 * 1024 * 5, true, "nk", true, true);
                                 op.WaitForExit(model.WaitTime);
                             }
                         }
@@ -67,18 +67,18 @@ namespace update
                 {
                     try
                     {
-                        string ss = System.IO.Path.GetDirectoryName(op.MainModule.FileName);
-                        if (System.IO.Path.GetFullPath(ss) == System.IO.Path.GetFullPath(installPath))
+                        string runPath = System.IO.Path.GetDirectoryName(op.MainModule.FileName);
+                        if (System.IO.Path.GetFullPath(runPath) == System.IO.Path.GetFullPath(installPath))
                         {
                             //关闭运行主程序.
                             op.WaitForExit(2000); //等待2秒因为可能刚起动程序
-                            LogHelper.WriteLog("found isntall path exe is run path ->" + ss + " ", localLogPath, LogLevel.Info, 1024 * 1024 * 5, true, "nk", true, true);
+                            LogHelper.WriteLog("found isntall path exe is run path ->" + runPath + " ", localLogPath, LogLevel.Info, 1024 * 1024 * 5, true, "nk", true, true);
 
-                            if (!string.IsNullOrWhiteSpace(model.Handel) && Int64.TryParse(model.Handel, out long temphandel) && temphandel > 0)
+                            if (!string.IsNullOrWhiteSpace(model.Handel) && Int64.TryParse(model.Handel, out long windowHandle) && windowHandle > 0)
                             {
-                                if (WinApiHelper.IsWindow((IntPtr)temphandel))
+                                if (WinApiHelper.IsWindow((IntPtr)windowHandle))
                                 {
-                                    WinApiHelper.SendMessage((IntPtr)temphandel, (uint)WinApiHelper.MSG.WM_CLOSEAPP, IntPtr.Zero, IntPtr.Zero);
+                                    WinApiHelper.SendMessage((IntPtr)windowHandle, (uint)WinApiHelper.MSG.WM_CLOSEAPP, IntPtr.Zero, IntPtr.Zero);
                                     var err = WinApiHelper.GetLastError();
 
                                     LogHelper.WriteLog($"send msg close app err code code ->{err}", localLogPath, LogLevel.Warn, 1024 * 1024 * 5, true, "nk", true, true);
