@@ -114,12 +114,12 @@ namespace update.ViewModel
             string path = AppContext.BaseDirectory;
             Uri _uri = new Uri(InstallerURL);
 
-            var str = _uri.Segments;
+            var segments = _uri.Segments;
             string fileName;
-            int i = str.Length;
-            if (i > 1)
+            int count = segments.Length;
+            if (count > 1)
             {
-                fileName = str[i - 1];
+                fileName = segments[count - 1];
             }
             else
             {
@@ -201,7 +201,7 @@ namespace update.ViewModel
 
             try
             {
-                Process kingpRocess = new Process()
+                Process appProcess = new Process()
                 {
                     StartInfo = {
                         FileName = Path.Combine(InstallPath, AppName),
@@ -209,7 +209,7 @@ namespace update.ViewModel
                         WorkingDirectory = InstallPath
                     }
                 };
-                kingpRocess.Start();
+                appProcess.Start();
             }
             catch (Exception err)
             {
@@ -333,10 +333,9 @@ namespace update.ViewModel
 
         private void MessageInfo(string message, WaitWrapper Waiter)
         {
-            string temp = message;
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                MessageBox.Show(Application.Current.MainWindow, temp);
+                MessageBox.Show(Application.Current.MainWindow, message);
                 Waiter.Waiter.Set();
 
             });
