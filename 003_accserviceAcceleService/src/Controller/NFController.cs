@@ -22,7 +22,7 @@ namespace accservice.AcceleService.Controller
     [SupportedOSPlatform("windows")]
     public class NFController
     {
-        private string netfilter_redirector = @".\logs\opfilter.log";
+        private string redirector_log = @".\logs\opfilter.log";
         private string dns_redirector = @"opns.exe";
         /// <summary>
         /// Static backing field, so handlers are shared by every controller instance and receive
@@ -94,16 +94,16 @@ namespace accservice.AcceleService.Controller
                                 // part is above 14.
                                 if (FileVersionInfo.GetVersionInfo(ProxyAppName).FilePrivatePart > 14)
                                 {
-                                    List<string> tempDns = new List<string>();
+                                    List<string> checkedDns = new List<string>();
                                     dnsArray.ForEach(x =>
                                     {
-                                        var tcpSocket = x.IndexOf("tcp://", StringComparison.Ordinal);
-                                        if (tcpSocket != -1)
+                                        var tcpIndex = x.IndexOf("tcp://", StringComparison.Ordinal);
+                                        if (tcpIndex != -1)
                                         {
-                                            var tcpSocketIp = x.Substring(tcpSocket + 6);
+                                            var tcpAddress = x.Substring(tcpIndex + 6);
                                             int tcpSocketPort = 53;
-                                            var sockets = tcpSocketIp.Split(":");
-                                            if (sockets.Length == 2 && int.TryParse(sockets.Last(), out var port))
+                                            var addressParts = tcpAddress.Split(":");
+                                            if (addressParts.Length == 2 && int.TryParse(addressParts.Last(), out var port))
                                             {
                                                 tcpSocketPort = port;
                                             }
@@ -111,26 +111,26 @@ namespace accservice.AcceleService.Controller
                                             // Synchronous wait with a 2000 ms timeout for each
                                             // entry, so several unreachable servers add up.
                                             if (NetworkHelper
-                                                .IsTcpPortOpen(sockets.First(), tcpSocketPort, 2000)
+                                                .IsTcpPortOpen(addressParts.First(), tcpSocketPort, 2000)
                                                 .GetAwaiter().GetResult() == false)
                                             {
                                                 var dnsstr = x.Replace("tcp://", "");
-                                                tempDns.Add(dnsstr);
+                                                checkedDns.Add(dnsstr);
                                                 Log.Warning(
-                                                    $"dns {sockets.First()}:{tcpSocketPort} connect failed converter {x} -> {dnsstr}");
+                                                    $"dns {addressParts.First()}:{tcpSocketPort} connect failed converter {x} -> {dnsstr}");
                                             }
                                             else
                                             {
-                                                tempDns.Add(x);
+                                                checkedDns.Add(x);
                                             }
                                         }
                                         else
                                         {
-                                            tempDns.Add(x);
+                                            checkedDns.Add(x);
                                         }
                                     });
 
-                                    dnsArray = new List<string>(tempDns);
+                                    dnsArray = new List<string>(checkedDns);
                                 }
 
                                 // The config flags are ints; only the value 1 means true.
@@ -277,7 +277,7 @@ namespace accservice.AcceleService.Controller
 
                 Instance.StartInfo.FileName = ProxyAppName;
                 Instance.StartInfo.Arguments =
-                    $@"-g {pipeId} -d {(AppHelper.IsSuperMode ? "1" : "0")} --log ""{netfilter_redirector}"" --super_debug ""{(AppHelper.IsSuperMode ? "1" : "0")}""";
+                    $@"-g {pipeId} -d {(AppHelper.IsSuperMode ? "1" : "0")} --log ""{redirector_log}"" --super_debug ""{(AppHelper.IsSuperMode ? "1" : "0")}""";
 
                 Instance.StartInfo.Verb = "runas";
                 Instance.StartInfo.RedirectStandardInput = false;
@@ -384,9 +384,9 @@ namespace accservice.AcceleService.Controller
             {
                 try
                 {
-                    var array = e.Message.Split('\n').ToList();
-                    array.RemoveAll(x => string.IsNullOrEmpty(x));
-                    foreach (var message  in array)
+                    var lines = e.Message.Split('\n').ToList();
+                    lines.RemoveAll(x => string.IsNullOrEmpty(x));
+                    foreach (var message  in lines)
                     {
 
                         if (!string.IsNullOrWhiteSpace(message) && message.IsJson()){
@@ -517,7 +517,7 @@ namespace accservice.AcceleService.Controller
             }
             // The JSON is lowercased after serialization, so process names and addresses arrive in
             // lower case. DnsServer points at loopback only when the local DNS proxy came up.
-            var xx = JsonConvert.SerializeObject(new NetfilterPipParameter()
+            var message = JsonConvert.SerializeObject(new NetfilterPipParameter()
             {
                 Address = netFilterConfig.LocalRedirectorAddress,
                 TcpPort = NetworkHelper.GetAvailablePort(8766),
@@ -540,7 +540,7 @@ namespace accservice.AcceleService.Controller
             }).ToLower();
 
             // Sent to the pipe's ServerId, the same target SetLimit uses.
-            Pipe.SendMessage(Pipe.ServerId,xx);
+            Pipe.SendMessage(Pipe.ServerId,message);
 
         }
 
@@ -581,14 +581,14 @@ namespace accservice.AcceleService.Controller
             }
 
             #endregion
-            var xx = JsonConvert.SerializeObject(new NetfilterPipParameter()
+            var message = JsonConvert.SerializeObject(new NetfilterPipParameter()
             {
                 Status = PipStatus.Modifier,
                 Limit_ProcessNames = limit_processName,
                 Limit_Speed = limit_speed,
 
             }).ToLower();
-            Pipe.SendMessage(Pipe.ServerId, xx);
+            Pipe.SendMessage(Pipe.ServerId, message);
         }
 
         /// <summary>
