@@ -74,22 +74,22 @@ namespace accservice.AcceleService.Controller
                 {
                     SiteInsance = AppHelper.GetProcess();
                     SiteInsance.StartInfo.FileName = OPProxyName;
-                    string opstr = SerializationHelper.GetSerialization(site);
+                    string configJson = SerializationHelper.GetSerialization(site);
                     // The config is passed on the command line as UTF-8 JSON, Base64-encoded and
                     // then reversed, so the helper must undo both steps in that order.
-                    string json =  Convert.ToBase64String(Encoding.UTF8.GetBytes(opstr)).ReversalStr();
+                    string encodedConfig =  Convert.ToBase64String(Encoding.UTF8.GetBytes(configJson)).ReversalStr();
 
-                    if (AppHelper.IsSuperMode) Log.Logger.Debug(json);                   
+                    if (AppHelper.IsSuperMode) Log.Logger.Debug(encodedConfig);                   
 
                     if (tcpnodelay)
                     {
                         // In super mode the verbose flags are added here; the trailing space keeps
                         // the flags separate.
-                        SiteInsance.StartInfo.Arguments = $"--zm {json} -u --no-delay " + (AppHelper.IsSuperMode ? "-v -z": "" );
+                        SiteInsance.StartInfo.Arguments = $"--zm {encodedConfig} -u --no-delay " + (AppHelper.IsSuperMode ? "-v -z": "" );
                     }
                     else
                     {
-                        SiteInsance.StartInfo.Arguments = $"--zm {json} -u  " + (AppHelper.IsSuperMode ? "-v -z" : "");
+                        SiteInsance.StartInfo.Arguments = $"--zm {encodedConfig} -u  " + (AppHelper.IsSuperMode ? "-v -z" : "");
                     }
 
                     if (!string.IsNullOrWhiteSpace(acl))
@@ -123,20 +123,20 @@ namespace accservice.AcceleService.Controller
                 {
                     GameInstance = AppHelper.GetProcess();
                     GameInstance.StartInfo.FileName = OPProxyName;
-                    string opstr = SerializationHelper.GetSerialization(game);
-                    string json =  Convert.ToBase64String(Encoding.UTF8.GetBytes(opstr)).ReversalStr();
+                    string configJson = SerializationHelper.GetSerialization(game);
+                    string encodedConfig =  Convert.ToBase64String(Encoding.UTF8.GetBytes(configJson)).ReversalStr();
 
-                    if (AppHelper.IsSuperMode) Log.Logger.Debug(json);
+                    if (AppHelper.IsSuperMode) Log.Logger.Debug(encodedConfig);
 
                     if (tcpnodelay)
                     {
-                        GameInstance.StartInfo.Arguments = $"--zm {json} -u --no-delay " + (AppHelper.IsSuperMode ? "-v -z": "");
+                        GameInstance.StartInfo.Arguments = $"--zm {encodedConfig} -u --no-delay " + (AppHelper.IsSuperMode ? "-v -z": "");
                     }
                     else
                     {
                         // Without no-delay the game instance gets only "-v" in super mode, while
                         // the site instance gets "-v -z".
-                        GameInstance.StartInfo.Arguments = $"--zm {json} -u " + (AppHelper.IsSuperMode ? "-v" : "");
+                        GameInstance.StartInfo.Arguments = $"--zm {encodedConfig} -u " + (AppHelper.IsSuperMode ? "-v" : "");
                     }
 
                     if (!string.IsNullOrWhiteSpace(acl))
