@@ -76,7 +76,7 @@ namespace accservice.AcceleService.Controller
                     SiteInsance.StartInfo.FileName = OPProxyName;
                     string configJson = SerializationHelper.GetSerialization(site);
                     // The config is passed on the command line as UTF-8 JSON, Base64-encoded and
-                    // then reversed, so the helper must undo both steps in that order.
+                    // then letter case swapped, so the helper must undo both steps in that order.
                     string encodedConfig =  Convert.ToBase64String(Encoding.UTF8.GetBytes(configJson)).ReversalStr();
 
                     if (AppHelper.IsSuperMode) Log.Logger.Debug(encodedConfig);                   
