@@ -157,11 +157,11 @@ namespace accservice.AcceleService
             try
             {
                 using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
-                object value2 = registryKey.GetValue("AutoConfigURL");
-                object VENPROXYRegValue = registryKey.GetValue("ProxyEnable");
-                int.TryParse(VENPROXYRegValue?.ToString(), out int VENPROXYReg);
+                object autoConfigUrl = registryKey.GetValue("AutoConfigURL");
+                object proxyEnableValue = registryKey.GetValue("ProxyEnable");
+                int.TryParse(proxyEnableValue?.ToString(), out int proxyEnable);
                 // A missing key throws inside the try, and the method then returns false.
-                return !string.IsNullOrWhiteSpace(value2?.ToString()) || (VENPROXYReg == 1);
+                return !string.IsNullOrWhiteSpace(autoConfigUrl?.ToString()) || (proxyEnable == 1);
             }
             catch (Exception ex)
             {

@@ -28,10 +28,10 @@ namespace accservice.AcceleService.Model
                 var rulers = ruler.Split("\n", StringSplitOptions.None).ToList().Select(x => x.Replace("\r", "")).ToList();
                 // "@@@x" lines act as exclusions: every rule containing x, case-insensitively, is
                 // removed, including the "@@@x" line itself.
-                var ps = rulers?.ToList().FindAll(x => x.StartsWith("@@@"))?.Select(x => x.Replace("@@@", ""))?.ToList();
-                if (ps != null)
+                var exclusions = rulers?.ToList().FindAll(x => x.StartsWith("@@@"))?.Select(x => x.Replace("@@@", ""))?.ToList();
+                if (exclusions != null)
                 {
-                    ps.ForEach(r =>
+                    exclusions.ForEach(r =>
                     {
                         var count = rulers.RemoveAll(x => x.ContainsEx(r, StringComparison.OrdinalIgnoreCase));
                     });
