@@ -81,14 +81,14 @@ namespace accservice.AcceleService.Model
                         // Only lines of the form "dl:x" or "si:x" with a single colon are sorted
                         // out; anything with more colons, such as an IPv6 address, stays in the
                         // bypass list.
-                        var original = item.Split(':');
-                        if (original.Length == 2 && original[0] == "dl")
+                        var parts = item.Split(':');
+                        if (parts.Length == 2 && parts[0] == "dl")
                         {
-                            dl.Add(original[1]);
+                            dl.Add(parts[1]);
                         }
-                        else if (original.Length == 2 && original[0] == "si")
+                        else if (parts.Length == 2 && parts[0] == "si")
                         {
-                            si.Add(original[1]);
+                            si.Add(parts[1]);
                         }
                         else
                         {
@@ -113,7 +113,7 @@ namespace accservice.AcceleService.Model
         {
             try
             {
-                var bnkstr = new System.Collections.Generic.List<string>() { "[proxy_list]", "0.0.0.0/0" };
+                var aclLines = new System.Collections.Generic.List<string>() { "[proxy_list]", "0.0.0.0/0" };
 
                 // With a blank ACL, only the proxy-all section is written, and Acl (null) is never
                 // touched.
@@ -121,32 +121,32 @@ namespace accservice.AcceleService.Model
                 {
                     if (Acl.BypssDomain?.Count > 0)
                     {
-                        bnkstr.Add("[bypass_list]");
+                        aclLines.Add("[bypass_list]");
                         foreach (var item in Acl.BypssDomain)
                         {
                             if (!item.IsNullOrWhiteSpace())
-                                bnkstr.Add(item.Replace("\r", ""));
+                                aclLines.Add(item.Replace("\r", ""));
                         }
 
                     }
 
                     if (Acl.DLDomain?.Count > 0)
                     {
-                        bnkstr.Add("[dl_list]");
+                        aclLines.Add("[dl_list]");
                         foreach (var item in Acl.DLDomain)
                         {
                             if (!item.IsNullOrWhiteSpace())
-                                bnkstr.Add(item.Replace("\r", ""));
+                                aclLines.Add(item.Replace("\r", ""));
                         }
                     }
 
                     if (Acl.SIDomain?.Count > 0)
                     {
-                        bnkstr.Add("[si_list]");
+                        aclLines.Add("[si_list]");
                         foreach (var item in Acl.SIDomain)
                         {
                             if (!item.IsNullOrWhiteSpace())
-                                bnkstr.Add(item.Replace("\r", ""));
+                                aclLines.Add(item.Replace("\r", ""));
                         }
                     }
                 }
@@ -154,7 +154,7 @@ namespace accservice.AcceleService.Model
 
                 // Errors, such as an unwritable path, are logged and swallowed, so the caller
                 // cannot tell whether the file was written.
-                SaveAcl(acl_path, bnkstr);
+                SaveAcl(acl_path, aclLines);
             }
             catch (Exception ex)
             {
