@@ -82,7 +82,7 @@ namespace accservice.AcceleService
             {
                 var cfg = config as WebHookConfig;
                 StringBuilder password = new StringBuilder(1024);
-                var res = DecrytoString(cfg.password, password);
+                DecrytoString(cfg.password, password);
                 // This overwrites cfg.password in place, so calling Start twice with the same
                 // config would feed the already-processed value back into the native call.
                 cfg.password = password.ToString().Split(":")[2];
@@ -130,10 +130,9 @@ namespace accservice.AcceleService
             {
                 Logging.ShadowsocksLogEvent -= Logging_ShadowsocksLogEvent;
                 Logging.ShadowsocksLogEvent += Logging_ShadowsocksLogEvent;
-                var lp= CurrentConfig.localPort;
                 // Looks for a free port again, starting from the last one used, in case that port
                 // has been taken since.
-                CurrentConfig.localPort = NetworkHelper.GetAvailablePort(lp);
+                CurrentConfig.localPort = NetworkHelper.GetAvailablePort(CurrentConfig.localPort);
                 shadowsocksController.DomainRelayEvent -= ShadowsocksController_DomainRelayEvent;
                 shadowsocksController.DomainRelayEvent += ShadowsocksController_DomainRelayEvent;
                 shadowsocksController.Start(CurrentConfig, CurrentWebHookConfig.Ruler, CurrentWebHookConfig.ZmHead);

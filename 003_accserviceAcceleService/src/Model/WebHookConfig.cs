@@ -33,7 +33,7 @@ namespace accservice.AcceleService.Model
                 {
                     exclusions.ForEach(r =>
                     {
-                        var count = rulers.RemoveAll(x => x.ContainsEx(r, StringComparison.OrdinalIgnoreCase));
+                        rulers.RemoveAll(x => x.ContainsEx(r, StringComparison.OrdinalIgnoreCase));
                     });
                 }
                 Ruler.SetRuler(rulers);
