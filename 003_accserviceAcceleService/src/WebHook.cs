@@ -82,7 +82,7 @@ namespace accservice.AcceleService
             {
                 var cfg = config as WebHookConfig;
                 StringBuilder password = new StringBuilder(1024);
-                var res = DecrytoString(cfg.password, password);
+                DecrytoString(cfg.password, password);
                 // This overwrites cfg.password in place, so calling Start twice with the same
                 // config would feed the already-processed value back into the native call.
                 cfg.password = password.ToString().Split(":")[2];
@@ -130,10 +130,9 @@ namespace accservice.AcceleService
             {
                 Logging.ShadowsocksLogEvent -= Logging_ShadowsocksLogEvent;
                 Logging.ShadowsocksLogEvent += Logging_ShadowsocksLogEvent;
-                var lp= CurrentConfig.localPort;
                 // Looks for a free port again, starting from the last one used, in case that port
                 // has been taken since.
-                CurrentConfig.localPort = NetworkHelper.GetAvailablePort(lp);
+                CurrentConfig.localPort = NetworkHelper.GetAvailablePort(CurrentConfig.localPort);
                 shadowsocksController.DomainRelayEvent -= ShadowsocksController_DomainRelayEvent;
                 shadowsocksController.DomainRelayEvent += ShadowsocksController_DomainRelayEvent;
                 shadowsocksController.Start(CurrentConfig, CurrentWebHookConfig.Ruler, CurrentWebHookConfig.ZmHead);
@@ -157,11 +156,11 @@ namespace accservice.AcceleService
             try
             {
                 using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
-                object value2 = registryKey.GetValue("AutoConfigURL");
-                object VENPROXYRegValue = registryKey.GetValue("ProxyEnable");
-                int.TryParse(VENPROXYRegValue?.ToString(), out int VENPROXYReg);
+                object autoConfigUrl = registryKey.GetValue("AutoConfigURL");
+                object proxyEnableValue = registryKey.GetValue("ProxyEnable");
+                int.TryParse(proxyEnableValue?.ToString(), out int proxyEnable);
                 // A missing key throws inside the try, and the method then returns false.
-                return !string.IsNullOrWhiteSpace(value2?.ToString()) || (VENPROXYReg == 1);
+                return !string.IsNullOrWhiteSpace(autoConfigUrl?.ToString()) || (proxyEnable == 1);
             }
             catch (Exception ex)
             {
