@@ -38,7 +38,7 @@ namespace accelerlib.NetService
                 SystemInfo = OSHelper.GetOSVersionAndCaption(), //系统信息
                 Version = AppHelper.GetVersionNumber(),
                 VersionName = AppHelper.GetVersion(),
-                Channel = AppHelper.GetChannelNumber(810003),
+                Channel = AppHelper.GetChannelNumber(AppHelper.DefaultChannel),
                 Subchid = AppHelper.GetSecondChannelNumber(),
                 Prjid = OPNetGlobalSetting.ProductId,
                 Deviceid = OSHelper.GetProtogeneticMac(),

@@ -33,7 +33,7 @@ namespace accelerlib.NetService
         {
             // The JSON body holds OS, app version, channel, product ID, MAC and machine GUID. The
             // request sends it as a Base64 string of its UTF-8 bytes, not as an object.
-            var body = SerializationHelper.GetSerialization(new OPGetDeviceIDBaseBody("Windows", OSHelper.GetOSVersionAndCaption(), AppHelper.GetVersionNumber(), AppHelper.GetVersion(), AppHelper.GetChannelNumber(op_channel: 810003), AppHelper.GetSecondChannelNumber(), OPNetGlobalSetting.ProductId, OSHelper.GetProtogeneticMac(), OSHelper.GetMachineGuid()));
+            var body = SerializationHelper.GetSerialization(new OPGetDeviceIDBaseBody("Windows", OSHelper.GetOSVersionAndCaption(), AppHelper.GetVersionNumber(), AppHelper.GetVersion(), AppHelper.GetChannelNumber(op_channel: AppHelper.DefaultChannel), AppHelper.GetSecondChannelNumber(), OPNetGlobalSetting.ProductId, OSHelper.GetProtogeneticMac(), OSHelper.GetMachineGuid()));
             var base64_body = Convert.ToBase64String(Encoding.UTF8.GetBytes(body));
             // Writes the full body, including the machine identifiers, to the debug log.
             Log.Debug("get devcie id json->" + body +" base64Str->"+base64_body);
