@@ -183,16 +183,16 @@ namespace accelerlib
         /// <returns></returns>
         public static Bitmap BitmapImageToBitmap(BitmapImage bi)
         {
-            using (MemoryStream __out = new())
+            using (MemoryStream stream = new())
             {
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bi));
-                enc.Save(__out);
+                enc.Save(stream);
                 // A GDI+ Bitmap built from a stream needs that stream for its lifetime. Copying
-                // into __bm detaches the result before __out is disposed.
-                using Bitmap __tstbm = new(__out);
-                Bitmap __bm = new(__tstbm);
-                return __bm;
+                // into copy detaches the result before stream is disposed.
+                using Bitmap decoded = new(stream);
+                Bitmap copy = new(decoded);
+                return copy;
             }
         }
 
@@ -212,18 +212,18 @@ namespace accelerlib
                 // Works on a clone, so the caller's bitmap is left untouched and remains the
                 // caller's to dispose.
                 using Bitmap bitmap = (Bitmap)bmp.Clone();
-                ImageStruct.FitSizeTable fbxs;
+                ImageStruct.FitSizeTable fit;
                 if (!outsize)
                 {
                     // outsize false gives a contain fit with empty margins. True gives a cover fit
                     // that fills the window and crops the overflow through negative offsets.
-                    fbxs = FitSize(bitmap.Width, bitmap.Height, dsw, dsh);
-                    point = PointXy(fbxs, dsw, dsh);
+                    fit = FitSize(bitmap.Width, bitmap.Height, dsw, dsh);
+                    point = PointXy(fit, dsw, dsh);
                 }
                 else
                 {
-                    fbxs = FitSizeOutSide(bitmap.Width, bitmap.Height, dsw, dsh); ;
-                    point = PointXy(fbxs, dsw, dsh);
+                    fit = FitSizeOutSide(bitmap.Width, bitmap.Height, dsw, dsh);
+                    point = PointXy(fit, dsw, dsh);
                 }
                 // The output is always exactly dsw × dsh, whatever the source size.
                 Bitmap output = new(dsw, dsh);
@@ -238,8 +238,8 @@ namespace accelerlib
                 g.DrawImage(bitmap,
                     point.X,
                     point.Y,
-                    (int)Math.Round(bitmap.Width * fbxs.Fitsize, MidpointRounding.ToEven),
-                    (int)Math.Round(bitmap.Height * fbxs.Fitsize, MidpointRounding.ToEven));
+                    (int)Math.Round(bitmap.Width * fit.Fitsize, MidpointRounding.ToEven),
+                    (int)Math.Round(bitmap.Height * fit.Fitsize, MidpointRounding.ToEven));
                 g.Dispose();
                 bitmap.Dispose();
                 return output;
@@ -425,9 +425,9 @@ namespace accelerlib
                 stream.Read(buffer, 0, buffer.Length);
                 // Only the first frame's embedded thumbnail is used. DelayCreation avoids decoding
                 // the full image when that thumbnail exists.
-                BitmapDecoder _Decoder = BitmapDecoder.Create(new MemoryStream(buffer), BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+                BitmapDecoder decoder = BitmapDecoder.Create(new MemoryStream(buffer), BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
                 stream.Dispose();
-                BitmapSource bitmapSource = _Decoder.Frames[0].Thumbnail;
+                BitmapSource bitmapSource = decoder.Frames[0].Thumbnail;
                 if (bitmapSource == null)
                 {
                     // Without an embedded thumbnail, the whole image is decoded and squeezed to

@@ -73,9 +73,9 @@ namespace accelerlib
             {
                 // Reached when OpenExisting throws. createdNew covers another process creating the
                 // same name in between.
-                MutexSource mutexsource = new(false, key, out bool b);
+                MutexSource mutexsource = new(false, key, out bool createdNew);
                 MutexPool.Add(mutexsource);
-                return !b;
+                return !createdNew;
             }
         }
 

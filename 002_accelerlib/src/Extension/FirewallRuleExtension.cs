@@ -19,10 +19,10 @@ namespace accelerlib.Extension
         {
             try
             {
-                var rulues = FirewallManager.Instance.Rules.Where(r => r.Name == name);
+                var rules = FirewallManager.Instance.Rules.Where(r => r.Name == name);
                 // The matches are copied to a list first, so rules are not removed from the
                 // collection while it is being enumerated.
-                var list = rulues?.ToList();
+                var list = rules?.ToList();
                 if (list!=null) {
                     foreach (var rule in list)
                     {

@@ -32,18 +32,18 @@ namespace accelerlib.NetService
 
         public override object GetPostBody()
         {
-            var idenfify =new StringBuilder();
+            var ids =new StringBuilder();
             // Joins the IDs with commas and no trailing comma, so ["12","34"] becomes "12,34". An
             // empty list sends "".
             for (int i = 0; i < GameIDs.Count; i++)
             {
-                idenfify.Append(GameIDs[i]);
+                ids.Append(GameIDs[i]);
                 if (i < GameIDs.Count - 1)
                 {
-                    idenfify.Append(",");
+                    ids.Append(",");
                 }
             }
-            return new OPGetBatchGameBody(idenfify.ToString());
+            return new OPGetBatchGameBody(ids.ToString());
         }
 
         public NetBatchGame(List<string> gameids):base()

@@ -8,9 +8,9 @@ namespace accelerlib.OpLog
     public class BIConfig
     {
         #region Singleton
-        private static readonly Lazy<BIConfig> __instance = new Lazy<BIConfig>(() => new BIConfig());
+        private static readonly Lazy<BIConfig> instance = new Lazy<BIConfig>(() => new BIConfig());
 
-        public static BIConfig Instance { get => __instance.Value; }
+        public static BIConfig Instance { get => instance.Value; }
 
         public string Tag { get; private set; }
 
