@@ -189,10 +189,9 @@ namespace accelerlib
                 enc.Frames.Add(BitmapFrame.Create(bi));
                 enc.Save(stream);
                 // A GDI+ Bitmap built from a stream needs that stream for its lifetime. Copying
-                // into copy detaches the result before stream is disposed.
+                // into a new Bitmap detaches the result before stream is disposed.
                 using Bitmap decoded = new(stream);
-                Bitmap copy = new(decoded);
-                return copy;
+                return new Bitmap(decoded);
             }
         }
 
@@ -679,8 +678,7 @@ namespace accelerlib
             StreamResourceInfo sri = Application.GetResourceStream(new Uri(resourcePath));
             if (sri != null)
             {
-                var stream = sri.Stream;
-                return stream;
+                return sri.Stream;
             }
             else return null;
         }

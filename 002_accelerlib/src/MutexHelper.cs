@@ -143,8 +143,7 @@ namespace accelerlib
         /// <returns></returns>
         public static bool SingletonPatternThread(Action action, string key, int threadsleep, AsyncCallback callback)
         {
-            bool flag = SingletonPatternThread(action, key, threadsleep);
-            if (flag)
+            if (SingletonPatternThread(action, key, threadsleep))
                 return true;
             else
             {

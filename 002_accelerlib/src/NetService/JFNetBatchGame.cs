@@ -48,11 +48,10 @@ namespace accelerlib.NetService
                 }
             }
 
-            var req = new
+            return new
             {
                 Ids = sbIDs.ToString()
             };
-            return req;
         }
         /// <summary>
         /// The list is stored by reference, so later changes by the caller show up in the next body

@@ -23,7 +23,7 @@ namespace accelerlib.NetService
         /// </summary>
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 Type = (int)Type,
                 Content = Content,
@@ -33,7 +33,6 @@ namespace accelerlib.NetService
                 ProxyPort = ProxyPort,
                 LogPath = LogPath
             };
-            return req;
         }
 
         /// <summary>

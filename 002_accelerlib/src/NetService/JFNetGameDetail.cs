@@ -47,11 +47,10 @@ namespace accelerlib.NetService
         /// </summary>
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 GameId = ID
             };
-            return req;
         }
 
         /// <summary>

@@ -42,13 +42,12 @@ namespace accelerlib.NetService
 
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 Word = Word,
                 Page = Page,
                 PageSize = PageSize
             };
-            return req;
         }
 
         /// <summary>

@@ -39,22 +39,20 @@ namespace accelerlib.NetService
         {
             if (string.IsNullOrWhiteSpace(StoreProxyId))
             {
-                var req = new
+                return new
                 {
                     GameId = GameID,
                     Area = Area
                 };
-                return req;
             }
             else
             {
-                var req = new
+                return new
                 {
                     GameId = GameID,
                     Area = Area,
                     StoreProxyId = StoreProxyId
                 };
-                return req;
             }
 
         }

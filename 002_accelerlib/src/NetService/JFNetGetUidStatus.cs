@@ -37,11 +37,10 @@ namespace accelerlib.NetService
 
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 Uid = Uid
             };
-            return req;
         }
 
         /// <summary>

@@ -42,12 +42,11 @@ namespace accelerlib.NetService
         /// </summary>
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 Shortcuts = string.Join(",", LocalGameShortcutParameters),
                 Platforms = SerializationHelper.GetSerialization(PlatformsParameters, Formatting.None, null)
             };
-            return req;
         }
 
 

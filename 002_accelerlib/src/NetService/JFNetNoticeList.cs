@@ -35,13 +35,12 @@ namespace accelerlib.NetService
         /// </summary>
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 IsVip = IsVip,
                 Type = (int)Type,
                 SystemInfo = OSHelper.GetOSVersionAndCaption()
             };
-            return req;
         }
 
         /// <summary>

@@ -28,8 +28,7 @@ namespace accelerlib.NetService
                 Rid = Rid
             };
             var serReq = SerializationHelper.GetSerialization(req, Formatting.None, null);
-            string encryptMsg = EncryptHelper.AesEncrypt(serReq, AesKey);
-            return encryptMsg;
+            return EncryptHelper.AesEncrypt(serReq, AesKey);
         }
 
         /// <summary>

@@ -30,13 +30,12 @@ namespace accelerlib.NetService
         /// </summary>
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
 
                 Mobile = Mobile,
                 Type = (int)Type
             };
-            return req;
         }
 
         public JFNetSendSMSCode(OPSMSTYPE type, string mobile) : base()

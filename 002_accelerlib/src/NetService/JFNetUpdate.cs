@@ -26,14 +26,13 @@ namespace accelerlib.NetService
         /// </summary>
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 VerName = VerName,
                 Channel = Channel,
                 Branch = Branch,
                 Subchid = Subchid
             };
-            return req;
         }
 
         /// <summary>

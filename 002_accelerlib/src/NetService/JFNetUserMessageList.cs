@@ -41,9 +41,8 @@ namespace accelerlib.NetService
         /// </summary>
         public override Dictionary<string, string> GetParameters()
         {
-            Dictionary<string, string> dic = new Dictionary<string, string>()
+            return new Dictionary<string, string>()
             { { "msgId",MsgID } };
-            return dic;
         }
 
         /// <summary>

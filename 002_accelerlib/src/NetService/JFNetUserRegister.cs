@@ -40,13 +40,12 @@ namespace accelerlib.NetService
         /// </summary>
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 Mobile = Mobile,
                 VerifyCode = VerifCode,
                 Password = Password,
             };
-            return req;
         }
 
 

@@ -33,11 +33,10 @@ namespace accelerlib.NetService
 
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 Code = Code,
             };
-            return req;
         }
 
 

@@ -38,7 +38,7 @@ namespace accelerlib.NetService
 
         public override object GetPostBody()
         {
-            var req = new
+            return new
             {
                 OpenId = OpenId,
                 WXNickName = WXNickName,
@@ -46,7 +46,6 @@ namespace accelerlib.NetService
                 VerifyCode = VerifyCode,
                 Password = Password
             };
-            return req;
         }
 
         /// <summary>

@@ -30,15 +30,13 @@ namespace accelerlib.NetService
         /// </summary>
         public override Dictionary<string, string> GetParameters()
         {
-            Dictionary<string, string> paras = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { "vn", VerName }, 
                 { "channel", Channel }, 
                 { "branch", Branch },
                 { "subchid", Subchid }
             };
-
-            return paras;
         }
 
         /// <summary>

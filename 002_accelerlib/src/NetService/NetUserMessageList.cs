@@ -39,17 +39,14 @@ namespace accelerlib.NetService
         /// </summary>
         public override string GetFullPath(string host = "")
         {
-            string url = MessageHost.TrimEnd('/') + "/message/list";
-            return url;
+            return MessageHost.TrimEnd('/') + "/message/list";
         }
         public override Dictionary<string, string> GetParameters()
         {
-            Dictionary<string, string> paras = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { "msgId", MsgID }
             };
-
-            return paras;
         }
 
         public NetUserMessageList(string msgid)

@@ -150,8 +150,7 @@ namespace accelerlib.NetService.Model
             {
                 return new List<OPGameAreaInfo>();
             }
-            var info = SerializationHelper.ScriptDeserialize<List<OPGameAreaInfo>>(Areas.ToString());
-            return info;
+            return SerializationHelper.ScriptDeserialize<List<OPGameAreaInfo>>(Areas.ToString());
         }
 
         [JsonProperty("dnsConfig")]
