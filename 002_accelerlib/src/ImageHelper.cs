@@ -130,20 +130,20 @@ namespace accelerlib
             // Contain fit: the whole image fits inside the window and keeps its aspect ratio.
             // Example: 1920×1080 into 800×800 gives 0.5625 < 1, so Fitw = 800, Fith = round(0.5625
             // × 800) = 450, Fitsize = 450 / 1080 = 0.41667.
-            float pic_ra = ((float)srh / (float)srw);
+            float pic_ra = ((float)srh / srw);
             // A zero size does not throw here, because float division yields infinity or NaN. A
             // NaN ratio fails both comparisons and falls through to the else branch.
-            float window_ra = (float)dsh / (float)dsw;
+            float window_ra = (float)dsh / dsw;
             ImageStruct.FitSizeTable output = new();
             if (pic_ra > window_ra)
             {
                 output.Fith = dsh;
-                output.Fitw = (long)Math.Round(((float)srw / (float)srh) * dsh, MidpointRounding.AwayFromZero);
+                output.Fitw = (long)Math.Round(((float)srw / srh) * dsh, MidpointRounding.AwayFromZero);
             }
             else if (pic_ra < window_ra)
             {
                 output.Fitw = dsw;
-                output.Fith = (long)Math.Round(((float)srh / (float)srw) * dsw, MidpointRounding.AwayFromZero);
+                output.Fith = (long)Math.Round(((float)srh / srw) * dsw, MidpointRounding.AwayFromZero);
             }
             else
             {
@@ -152,7 +152,7 @@ namespace accelerlib
             }
             // The scale is always taken from the height and rounded to 5 decimals, so width ×
             // Fitsize matches Fitw only up to that rounding.
-            output.Fitsize = (float)Math.Round(((float)output.Fith / (float)srh), 5, MidpointRounding.AwayFromZero);
+            output.Fitsize = (float)Math.Round(((float)output.Fith / srh), 5, MidpointRounding.AwayFromZero);
             return output;
         }
 
@@ -464,25 +464,25 @@ namespace accelerlib
         /// <returns></returns>
         public static ImageStruct.FitSizeTable FitSizeOutSide(long srw, long srh, long dsw, long dsh)
         {
-            float pic_ra = ((float)srh / (float)srw);
-            float window_ra = (float)dsh / (float)dsw;
+            float pic_ra = ((float)srh / srw);
+            float window_ra = (float)dsh / dsw;
             ImageStruct.FitSizeTable output = new();
             if (pic_ra < window_ra)
             {
                 output.Fith = dsh;
-                output.Fitw = (long)Math.Round(((float)srw / (float)srh) * dsh);
+                output.Fitw = (long)Math.Round(((float)srw / srh) * dsh);
             }
             else if (pic_ra > window_ra)
             {
                 output.Fitw = dsw;
-                output.Fith = (long)Math.Round(((float)srh / (float)srw) * dsw);
+                output.Fith = (long)Math.Round(((float)srh / srw) * dsw);
             }
             else
             {
                 output.Fith = dsh;
                 output.Fitw = dsw;
             }
-            output.Fitsize = (float)Math.Round(((float)output.Fith / (float)srh), 5);
+            output.Fitsize = (float)Math.Round(((float)output.Fith / srh), 5);
             return output;
         }
 
