@@ -74,7 +74,7 @@ namespace accelerlib.NetService
             var localGames = String.Join(",", LocalGameShortcutParameters);
             var platformGames = SerializationHelper.GetSerialization(PlatformsParameters);
             // The first field is always an empty array.
-            return new OPLocalGameBodyEx(new string[0]{ }, localGames, platformGames);
+            return new OPLocalGameBodyEx(new string[0], localGames, platformGames);
         }
 
         /// <summary>
