@@ -130,20 +130,20 @@ namespace accelerlib
             // Contain fit: the whole image fits inside the window and keeps its aspect ratio.
             // Example: 1920×1080 into 800×800 gives 0.5625 < 1, so Fitw = 800, Fith = round(0.5625
             // × 800) = 450, Fitsize = 450 / 1080 = 0.41667.
-            float pic_ra = ((float)srh / (float)srw);
+            float pic_ra = ((float)srh / srw);
             // A zero size does not throw here, because float division yields infinity or NaN. A
             // NaN ratio fails both comparisons and falls through to the else branch.
-            float window_ra = (float)dsh / (float)dsw;
+            float window_ra = (float)dsh / dsw;
             ImageStruct.FitSizeTable output = new();
             if (pic_ra > window_ra)
             {
                 output.Fith = dsh;
-                output.Fitw = (long)Math.Round(((float)srw / (float)srh) * dsh, MidpointRounding.AwayFromZero);
+                output.Fitw = (long)Math.Round(((float)srw / srh) * dsh, MidpointRounding.AwayFromZero);
             }
             else if (pic_ra < window_ra)
             {
                 output.Fitw = dsw;
-                output.Fith = (long)Math.Round(((float)srh / (float)srw) * dsw, MidpointRounding.AwayFromZero);
+                output.Fith = (long)Math.Round(((float)srh / srw) * dsw, MidpointRounding.AwayFromZero);
             }
             else
             {
@@ -152,7 +152,7 @@ namespace accelerlib
             }
             // The scale is always taken from the height and rounded to 5 decimals, so width ×
             // Fitsize matches Fitw only up to that rounding.
-            output.Fitsize = (float)Math.Round(((float)output.Fith / (float)srh), 5, MidpointRounding.AwayFromZero);
+            output.Fitsize = (float)Math.Round(((float)output.Fith / srh), 5, MidpointRounding.AwayFromZero);
             return output;
         }
 
@@ -183,16 +183,15 @@ namespace accelerlib
         /// <returns></returns>
         public static Bitmap BitmapImageToBitmap(BitmapImage bi)
         {
-            using (MemoryStream __out = new())
+            using (MemoryStream stream = new())
             {
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bi));
-                enc.Save(__out);
+                enc.Save(stream);
                 // A GDI+ Bitmap built from a stream needs that stream for its lifetime. Copying
-                // into __bm detaches the result before __out is disposed.
-                using Bitmap __tstbm = new(__out);
-                Bitmap __bm = new(__tstbm);
-                return __bm;
+                // into a new Bitmap detaches the result before stream is disposed.
+                using Bitmap decoded = new(stream);
+                return new Bitmap(decoded);
             }
         }
 
@@ -212,18 +211,18 @@ namespace accelerlib
                 // Works on a clone, so the caller's bitmap is left untouched and remains the
                 // caller's to dispose.
                 using Bitmap bitmap = (Bitmap)bmp.Clone();
-                ImageStruct.FitSizeTable fbxs;
+                ImageStruct.FitSizeTable fit;
                 if (!outsize)
                 {
                     // outsize false gives a contain fit with empty margins. True gives a cover fit
                     // that fills the window and crops the overflow through negative offsets.
-                    fbxs = FitSize(bitmap.Width, bitmap.Height, dsw, dsh);
-                    point = PointXy(fbxs, dsw, dsh);
+                    fit = FitSize(bitmap.Width, bitmap.Height, dsw, dsh);
+                    point = PointXy(fit, dsw, dsh);
                 }
                 else
                 {
-                    fbxs = FitSizeOutSide(bitmap.Width, bitmap.Height, dsw, dsh); ;
-                    point = PointXy(fbxs, dsw, dsh);
+                    fit = FitSizeOutSide(bitmap.Width, bitmap.Height, dsw, dsh);
+                    point = PointXy(fit, dsw, dsh);
                 }
                 // The output is always exactly dsw × dsh, whatever the source size.
                 Bitmap output = new(dsw, dsh);
@@ -238,8 +237,8 @@ namespace accelerlib
                 g.DrawImage(bitmap,
                     point.X,
                     point.Y,
-                    (int)Math.Round(bitmap.Width * fbxs.Fitsize, MidpointRounding.ToEven),
-                    (int)Math.Round(bitmap.Height * fbxs.Fitsize, MidpointRounding.ToEven));
+                    (int)Math.Round(bitmap.Width * fit.Fitsize, MidpointRounding.ToEven),
+                    (int)Math.Round(bitmap.Height * fit.Fitsize, MidpointRounding.ToEven));
                 g.Dispose();
                 bitmap.Dispose();
                 return output;
@@ -425,9 +424,9 @@ namespace accelerlib
                 stream.Read(buffer, 0, buffer.Length);
                 // Only the first frame's embedded thumbnail is used. DelayCreation avoids decoding
                 // the full image when that thumbnail exists.
-                BitmapDecoder _Decoder = BitmapDecoder.Create(new MemoryStream(buffer), BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+                BitmapDecoder decoder = BitmapDecoder.Create(new MemoryStream(buffer), BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
                 stream.Dispose();
-                BitmapSource bitmapSource = _Decoder.Frames[0].Thumbnail;
+                BitmapSource bitmapSource = decoder.Frames[0].Thumbnail;
                 if (bitmapSource == null)
                 {
                     // Without an embedded thumbnail, the whole image is decoded and squeezed to
@@ -465,25 +464,25 @@ namespace accelerlib
         /// <returns></returns>
         public static ImageStruct.FitSizeTable FitSizeOutSide(long srw, long srh, long dsw, long dsh)
         {
-            float pic_ra = ((float)srh / (float)srw);
-            float window_ra = (float)dsh / (float)dsw;
+            float pic_ra = ((float)srh / srw);
+            float window_ra = (float)dsh / dsw;
             ImageStruct.FitSizeTable output = new();
             if (pic_ra < window_ra)
             {
                 output.Fith = dsh;
-                output.Fitw = (long)Math.Round(((float)srw / (float)srh) * dsh);
+                output.Fitw = (long)Math.Round(((float)srw / srh) * dsh);
             }
             else if (pic_ra > window_ra)
             {
                 output.Fitw = dsw;
-                output.Fith = (long)Math.Round(((float)srh / (float)srw) * dsw);
+                output.Fith = (long)Math.Round(((float)srh / srw) * dsw);
             }
             else
             {
                 output.Fith = dsh;
                 output.Fitw = dsw;
             }
-            output.Fitsize = (float)Math.Round(((float)output.Fith / (float)srh), 5);
+            output.Fitsize = (float)Math.Round(((float)output.Fith / srh), 5);
             return output;
         }
 
@@ -679,8 +678,7 @@ namespace accelerlib
             StreamResourceInfo sri = Application.GetResourceStream(new Uri(resourcePath));
             if (sri != null)
             {
-                var stream = sri.Stream;
-                return stream;
+                return sri.Stream;
             }
             else return null;
         }

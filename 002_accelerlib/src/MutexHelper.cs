@@ -73,9 +73,9 @@ namespace accelerlib
             {
                 // Reached when OpenExisting throws. createdNew covers another process creating the
                 // same name in between.
-                MutexSource mutexsource = new(false, key, out bool b);
+                MutexSource mutexsource = new(false, key, out bool createdNew);
                 MutexPool.Add(mutexsource);
-                return !b;
+                return !createdNew;
             }
         }
 
@@ -143,8 +143,7 @@ namespace accelerlib
         /// <returns></returns>
         public static bool SingletonPatternThread(Action action, string key, int threadsleep, AsyncCallback callback)
         {
-            bool flag = SingletonPatternThread(action, key, threadsleep);
-            if (flag)
+            if (SingletonPatternThread(action, key, threadsleep))
                 return true;
             else
             {
