@@ -132,7 +132,8 @@ namespace welrario
                 second_channel_name: AppHelper.GetSecondChannel(),
                 original_channel_name: AppHelper.GetOriginalChannel());
 
-            // The NativeWindow (message target of J2/J3) and the UI dispatcher are set up here.
+            // The NativeWindow (target of the activate and close messages) and the UI dispatcher
+            // are set up here.
             App app = new App();
             Err_Hook(app);
             app.Exit += App_Exit;
