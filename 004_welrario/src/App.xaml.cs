@@ -374,7 +374,7 @@ namespace welrario
                 if (ViewModelLocator.AccServiceVM?.GameAccStatus == AccStatus.RUNNING)
                 {
                     Log.Logger.Information("app exit stop acc");
-                    // The action type is UserClose when CloseType casts to 0, and AppExit
+                    // The action type is UserClose when CloseType is close_button, and AppExit
                     // otherwise.
                     ViewModelLocator.AccServiceVM.StopAcc(ViewModelLocator.AccServiceVM.CurrentAccGame, ViewModelLocator.AccServiceVM.CurrentNodeInfo, ViewModelLocator.AccServiceVM.CurrentAccArea, new AppErrInfo()
                     {
@@ -382,7 +382,7 @@ namespace welrario
                     }, new BIGameAccImportInfo()
                     {
                         current_page = BusinessObjectConverters.GetBIPage(BusinessObjectConverters.GetCurrentPage()),
-                        action_type = (int)ViewModelLocator.MainVM.CloseType == 0 ? EnumHelper.GetDescription(BIAccActionType.UserClose) : EnumHelper.GetDescription(BIAccActionType.AppExit),
+                        action_type = ViewModelLocator.MainVM.CloseType == AppCloseType.close_button ? EnumHelper.GetDescription(BIAccActionType.UserClose) : EnumHelper.GetDescription(BIAccActionType.AppExit),
                     });
                 }
                 Log.Logger.Information("app exit");

@@ -356,19 +356,19 @@ public class LocalGameViewModel : ObservableObject
                       switch (launcher.Type)
                       {
                           case LauncherType.steam:
-                              platforms_games.Add(new { type = 4, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.steam, appid = game.Id });
                               break;
                           case LauncherType.epic:
-                              platforms_games.Add(new { type = 7, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.epic, appid = game.Id });
                               break;
                           case LauncherType.origin:
-                              platforms_games.Add(new { type = 6, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.origin, appid = game.Id });
                               break;
                           case LauncherType.ubi:
-                              platforms_games.Add(new { type = 10, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.ubi, appid = game.Id });
                               break;
                           case LauncherType.battle:
-                              platforms_games.Add(new { type = 8, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.battle, appid = game.Id });
                               break;
                       }
                   }

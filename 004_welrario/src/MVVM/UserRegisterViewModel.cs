@@ -142,9 +142,9 @@ namespace welrario.MVVM {
                         });
                     }
                     else {
-                        // For 100001, the entered phone and password go to the login page with rid
+                        // For REGED, the entered phone and password go to the login page with rid
                         // 0 and that page opens. The server message toast below is still shown.
-                        if (op.OPRes?.Code == 100001) {
+                        if (op.OPRes?.Code == (int)accelerlib.NetService.Enum.OPCodeType.REGED) {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 //是普通登录后返回改 换回账号 密码 到登录页
                                 ViewModelLocator.LoginRegisterVM.SaveUserIDPW(UserID, Password, 0);
