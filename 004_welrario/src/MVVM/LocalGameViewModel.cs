@@ -220,7 +220,7 @@ public class LocalGameViewModel : ObservableObject
     {
         // The scroll comes from the ScrollViewer inside the list. CheckItemsVisibility adds the
         // items now in view to GameExposeSource.
-        var customListBox = (e.Source as ScrollViewer).GetParentObject<CustomListBox>() as CustomListBox;
+        var customListBox = (e.Source as ScrollViewer).GetParentObject<CustomListBox>();
 
         BusinessObjectConverters.CheckItemsVisibility(customListBox, GameExposeSource, BIExposureSite.LIBRARY_SCROLL_LIST.GetDescription(), BIAppPage.LOCAL_INSTALLED_GAME_PAGE);
     }
@@ -403,7 +403,7 @@ public class LocalGameViewModel : ObservableObject
               // The search gets both the launcher games and the shortcut file names. search_status
               // only becomes true when the response is successful, even if it holds no games.
               var netLocalGameSearch = new NetLocalGameSearch(platforms_games, local_links);
-               (netLocalGameSearch as OPNetBase)?.Fire();
+               netLocalGameSearch.Fire();
                if (netLocalGameSearch.CurrentRespose.IsSuccessful)
                {
                    if (netLocalGameSearch.GamesRs?.Games?.Any() ?? false)
@@ -426,7 +426,7 @@ public class LocalGameViewModel : ObservableObject
                        try
                        {
                            var netLocalGameSearchEx = new NetLocalGameSearchEx(platforms_games, local_links);
-                           (netLocalGameSearchEx as OPNetBase)?.Fire();
+                           netLocalGameSearchEx.Fire();
                            if (netLocalGameSearchEx.CurrentRespose.IsSuccessful)
                            {
                                if (netLocalGameSearch.CurrentRespose.IsSuccessful)
@@ -616,7 +616,7 @@ public class LocalGameViewModel : ObservableObject
         var task = Task.Run(() =>
         {
             var netBatchGame = new NetBatchGame(dquery);
-            (netBatchGame as OPNetBase)?.Fire();
+            netBatchGame.Fire();
             return netBatchGame;
         });
 

@@ -22,7 +22,7 @@ namespace welrario.UI
 			{
 				if (!DpiHelper.isInDesignMode.HasValue)
 				{
-					DpiHelper.isInDesignMode = new bool?(DesignerProperties.GetIsInDesignMode(new DependencyObject()));
+					DpiHelper.isInDesignMode = DesignerProperties.GetIsInDesignMode(new DependencyObject());
 				}
 				return DpiHelper.isInDesignMode.Value;
 			}
