@@ -59,8 +59,7 @@ namespace welrario
                 // the splash is shown. The stopwatch times only that check.
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
-                bool shutDown = false;
-                shutDown = accelerlib.AppHelper.UpdateVersion(accelerlib.AppHelper.GetChannel(),
+                bool shutDown = accelerlib.AppHelper.UpdateVersion(accelerlib.AppHelper.GetChannel(),
                     accelerlib.AppHelper.GetSecondChannel(), accelerlib.AppHelper.GetVersion(),
                     "beta", "");
                 sw.Stop();
@@ -408,8 +407,7 @@ namespace welrario
             });
             TaskScheduler.UnobservedTaskException += (sender, err) =>
             {
-                var error = err.Exception;
-                Log.Logger.Error(error, "unobserved_task");
+                Log.Logger.Error(err.Exception, "unobserved_task");
                 // Marking the exception observed makes the runtime treat it as handled.
                 err.SetObserved();
             };

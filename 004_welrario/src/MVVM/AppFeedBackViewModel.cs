@@ -249,8 +249,7 @@ namespace welrario.MVVM
                            if (result.Code == 200)
                            {
                                var file = JToken.Parse(result.Text).GetJSONValue<string>("key");
-                               var userFileUrl = getqtoken.QiNiuToken.Domain + file;
-                               return userFileUrl;
+                               return getqtoken.QiNiuToken.Domain + file;
                            }
                        }
 

@@ -870,8 +870,7 @@ namespace welrario.MVVM
                 });
             }
             // The entire list is written back under the same key on every call.
-            var serialization = localLastList.GetSerialization();
-            OPNetGlobalSetting.MK.TrySet("last_node", serialization);
+            OPNetGlobalSetting.MK.TrySet("last_node", localLastList.GetSerialization());
         }
     }
 }

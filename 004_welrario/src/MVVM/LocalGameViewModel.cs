@@ -773,10 +773,9 @@ public class LocalGameViewModel : ObservableObject
     /// <param name="index"></param>
     public void InsertLocalGameInfo(OPGameInfo game, int index = 0)
     {
-        OPGameInfo gameInfo = game;
-        if (LocalGameInfoSource.Any(x => x.ID == gameInfo.ID))
+        if (LocalGameInfoSource.Any(x => x.ID == game.ID))
         {
-            LocalGameInfoSource.Remove(LocalGameInfoSource.First(x => x.ID == gameInfo.ID));
+            LocalGameInfoSource.Remove(LocalGameInfoSource.First(x => x.ID == game.ID));
         }
         LocalGameInfoSource.Insert(index, game);
 

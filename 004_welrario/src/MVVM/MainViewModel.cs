@@ -154,8 +154,7 @@ namespace welrario.MVVM
         private void ShowExhangeCodeWin()
         {
             // The exchange window opens only when the login check passes.
-            bool can = ViewModelLocator.UserInfoVM.CheckUserLoginStatus();
-            if (can)
+            if (ViewModelLocator.UserInfoVM.CheckUserLoginStatus())
             {
                 WindowManagementHelper.WinShow<ExchangeWindow>(WindowsResources.ExchangeWin, WindowsResources.AccelerMain, true);
             }

@@ -277,8 +277,7 @@ namespace welrario.MVVM
             // the list; this older one leaves it alone.
             if (tag != CurrentTag || (tag_type == GameTabType.NONE && platformTag != GamePlatformTag))
                 return;
-            var games = new ConcurrentObservableCollection<OPGameInfo>();
-            games = ViewModelLocator.OPGameStoreVM.GetGameListTypeEntity(tag_type, PlatformNameToKey(platformTag)).OPGameInfoSource;
+            var games = ViewModelLocator.OPGameStoreVM.GetGameListTypeEntity(tag_type, PlatformNameToKey(platformTag)).OPGameInfoSource;
             // If nothing is cached, the games shown before stay bound. Otherwise a new collection
             // replaces the old one, deduplicated by ID, so a game repeated across pages appears
             // once.

@@ -154,9 +154,8 @@ namespace welrario.MVVM
                 globalSetting.TcpDebug=TcpDebug;
                 globalSetting.RemoteDns=RemoteDns;
 
-                var serization = SerializationHelper.GetSerialization(globalSetting);
                 // Overwrites any earlier value under the same key.
-                OPNetGlobalSetting.MK.TrySet("super_mode_setting", serization);
+                OPNetGlobalSetting.MK.TrySet("super_mode_setting", SerializationHelper.GetSerialization(globalSetting));
             }
 
             WindowManagementHelper.WinClose(WindowsResources.SuperSettingWin, true);

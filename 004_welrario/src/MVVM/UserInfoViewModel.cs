@@ -259,8 +259,7 @@ public class UserInfoViewModel : ObservableObject
         {
             LoginState = LoginStatus.Logging;
 
-            var res = OPNetGlobalSetting.MK.TryGetString("token", out var token);
-            if (res && !string.IsNullOrWhiteSpace(token))
+            if (OPNetGlobalSetting.MK.TryGetString("token", out var token) && !string.IsNullOrWhiteSpace(token))
             {
                 var rtoken_api = new NetRefreshToken();
                 rtoken_api.Fire();
@@ -295,10 +294,9 @@ public class UserInfoViewModel : ObservableObject
                                                         BILoginStatusType.login_success.GetDescription()));
         }
 
-        var api = new NetGetUserInfo();
-        api.Fire();
+        var uiapi = new NetGetUserInfo();
+        uiapi.Fire();
 
-        var uiapi = api;
         if (uiapi == null)
         {
             return;

@@ -90,8 +90,7 @@ public class UserLoginRegisterViewModel : ObservableObject
     /// <param name="page">Target page to navigate to</param>
     public void JumpPage(UserInfoPageEnum page)
     {
-        var pagename = EnumConverter(page);
-        NavigationService.NavigateTo(pagename);
+        NavigationService.NavigateTo(EnumConverter(page));
 
         BILoginMode bimode = BILoginMode.None;
         bool register = false;

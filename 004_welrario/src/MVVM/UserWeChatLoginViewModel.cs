@@ -230,9 +230,8 @@ namespace welrario.MVVM {
 
                             var querycode = RegexHelper.GetQueryString("code", weburl);
                             if (querycode != null) {
-                                NetWechatLoginCheck op = new NetWechatLoginCheck(querycode);
-                                op.Fire();
-                                var res = op;
+                                NetWechatLoginCheck res = new NetWechatLoginCheck(querycode);
+                                res.Fire();
 
                                 // Any success status ends polling, even when CodeType reports an
                                 // error.
