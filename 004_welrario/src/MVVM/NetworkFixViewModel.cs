@@ -129,67 +129,67 @@ namespace welrario.MVVM
             // the toast back to the UI thread.
             Task.Factory.StartNew(() =>
             {
-                using Process rprocess = new Process();
-                rprocess.StartInfo.FileName = "netsh";
-                rprocess.StartInfo.Arguments = "interface ipv4 reset";
+                using Process ipv4Reset = new Process();
+                ipv4Reset.StartInfo.FileName = "netsh";
+                ipv4Reset.StartInfo.Arguments = "interface ipv4 reset";
                 // Verb is honoured only when UseShellExecute is true. With false here, the
                 // commands run with this process's own rights.
-                rprocess.StartInfo.Verb = "runas";
-                rprocess.StartInfo.UseShellExecute = false;
-                rprocess.StartInfo.CreateNoWindow = true;
+                ipv4Reset.StartInfo.Verb = "runas";
+                ipv4Reset.StartInfo.UseShellExecute = false;
+                ipv4Reset.StartInfo.CreateNoWindow = true;
 
-                using Process rprocess2 = new Process();
-                rprocess2.StartInfo.FileName = "netsh";
-                rprocess2.StartInfo.Arguments = "interface ipv6 reset";
-                rprocess2.StartInfo.Verb = "runas";
-                rprocess2.StartInfo.UseShellExecute = false;
-                rprocess2.StartInfo.CreateNoWindow = true;
+                using Process ipv6Reset = new Process();
+                ipv6Reset.StartInfo.FileName = "netsh";
+                ipv6Reset.StartInfo.Arguments = "interface ipv6 reset";
+                ipv6Reset.StartInfo.Verb = "runas";
+                ipv6Reset.StartInfo.UseShellExecute = false;
+                ipv6Reset.StartInfo.CreateNoWindow = true;
 
 
-                using Process p3 = new Process();
-                p3.StartInfo.FileName = "netsh";
-                p3.StartInfo.Arguments = "winsock reset";
-                p3.StartInfo.Verb = "runas";
-                p3.StartInfo.UseShellExecute = false;
-                p3.StartInfo.CreateNoWindow = true;
+                using Process winsockReset = new Process();
+                winsockReset.StartInfo.FileName = "netsh";
+                winsockReset.StartInfo.Arguments = "winsock reset";
+                winsockReset.StartInfo.Verb = "runas";
+                winsockReset.StartInfo.UseShellExecute = false;
+                winsockReset.StartInfo.CreateNoWindow = true;
 
-                using Process p4 = new Process();
-                p4.StartInfo.FileName = "ipconfig";
-                p4.StartInfo.Arguments = "/flushdns";
-                p4.StartInfo.Verb = "runas";
-                p4.StartInfo.UseShellExecute = false;
-                p4.StartInfo.CreateNoWindow = true;
+                using Process flushDns = new Process();
+                flushDns.StartInfo.FileName = "ipconfig";
+                flushDns.StartInfo.Arguments = "/flushdns";
+                flushDns.StartInfo.Verb = "runas";
+                flushDns.StartInfo.UseShellExecute = false;
+                flushDns.StartInfo.CreateNoWindow = true;
 
-                using Process p5 = new Process();
-                p5.StartInfo.FileName = "cmd.exe";
-                p5.StartInfo.Arguments = "/c sc stop netfilter2";
-                p5.StartInfo.Verb = "runas";
-                p5.StartInfo.UseShellExecute = false;
-                p5.StartInfo.CreateNoWindow = true;
+                using Process stopNetfilter = new Process();
+                stopNetfilter.StartInfo.FileName = "cmd.exe";
+                stopNetfilter.StartInfo.Arguments = "/c sc stop netfilter2";
+                stopNetfilter.StartInfo.Verb = "runas";
+                stopNetfilter.StartInfo.UseShellExecute = false;
+                stopNetfilter.StartInfo.CreateNoWindow = true;
                 // Both codes start at -1, so a command that never starts or exits leaves the
                 // result as failed.
-                int exitCode = -1;
-                int exitCode2 = -1;
+                int winsockExitCode = -1;
+                int flushDnsExitCode = -1;
                 try
                 {
                     // Order: winsock reset, DNS flush, IPv4 reset, IPv6 reset, then stopping the
                     // netfilter2 service. Only the first two exit codes decide the message.
-                    p3.Start();
-                    p3.WaitForExit();
-                    exitCode = p3.ExitCode;
+                    winsockReset.Start();
+                    winsockReset.WaitForExit();
+                    winsockExitCode = winsockReset.ExitCode;
 
-                    p4.Start();
-                    p4.WaitForExit();
-                    exitCode2 = p4.ExitCode;
+                    flushDns.Start();
+                    flushDns.WaitForExit();
+                    flushDnsExitCode = flushDns.ExitCode;
 
-                    rprocess.Start();
-                    rprocess.WaitForExit();
+                    ipv4Reset.Start();
+                    ipv4Reset.WaitForExit();
 
-                    rprocess2.Start();
-                    rprocess2.WaitForExit();
+                    ipv6Reset.Start();
+                    ipv6Reset.WaitForExit();
 
-                    p5.Start();
-                    p5.WaitForExit();
+                    stopNetfilter.Start();
+                    stopNetfilter.WaitForExit();
                 }
                 catch (Exception ex)
                 {
@@ -199,7 +199,7 @@ namespace welrario.MVVM
                 {
                     // Runs even after an exception, so the user always gets a result toast.
                     string msg;
-                    if (exitCode == 0 && exitCode2 == 0)
+                    if (winsockExitCode == 0 && flushDnsExitCode == 0)
                     {
                         msg = "重置成功,请重新启动电脑。";
                     }
