@@ -350,9 +350,9 @@ namespace welrario.MVVM
             Task.Factory.StartNew(() =>
             {
                 // The last-used node ID, if any, is sent with the request.
-                var childImgList = new NetGetGameNode(CurrentGameInfo.ID, area.Area, LocalLastNode?.NodeID);
-                childImgList.Fire();
-                return childImgList;
+                var netGetGameNode = new NetGetGameNode(CurrentGameInfo.ID, area.Area, LocalLastNode?.NodeID);
+                netGetGameNode.Fire();
+                return netGetGameNode;
 
             }).ContinueWith(async rest =>
             {
@@ -641,12 +641,12 @@ namespace welrario.MVVM
                 {
                     if (effective_localNods.Any(n => n.GameNodeInfo.IP == x.IP))
                     {
-                        var tmp_node = effective_localNods.First(d => d.GameNodeInfo.IP == x.IP);
+                        var probed_node = effective_localNods.First(d => d.GameNodeInfo.IP == x.IP);
                         localNods.Add(new LocalGameNode
                         {
                             GameNodeInfo = x,
-                            AccMode = tmp_node.AccMode,
-                            Delay = tmp_node.Delay
+                            AccMode = probed_node.AccMode,
+                            Delay = probed_node.Delay
                         });
                     }
                 });

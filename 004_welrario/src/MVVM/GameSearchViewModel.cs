@@ -177,9 +177,9 @@ namespace welrario.MVVM
                 // The bound list is rebuilt with nulls removed and only the first item per ID
                 // kept; pages with IDs 1,2 and 2,3 show 1,2,3. NotFoundGame is true only when
                 // nothing remains.
-                List<OPGameInfo>? yx = SearchGames.OPGameInfoSource.ToList();
-                yx.RemoveAll(x => x is null);
-                OPGameInfoSource = new ConcurrentObservableCollection<OPGameInfo>(yx.DistinctBy(x => x?.ID));
+                List<OPGameInfo>? games = SearchGames.OPGameInfoSource.ToList();
+                games.RemoveAll(x => x is null);
+                OPGameInfoSource = new ConcurrentObservableCollection<OPGameInfo>(games.DistinctBy(x => x?.ID));
                 NotFoundGame = OPGameInfoSource.Count == 0;
             }
             catch

@@ -317,7 +317,7 @@ public class LocalGameViewModel : ObservableObject
         var stopWatch = new Stopwatch();
         stopWatch.Start();
 
-        List<OPGameInfo> temp_games = new();
+        List<OPGameInfo> found_games = new();
         bool search_status = false;
         long scanTime = 0;
         await Task.Factory.StartNew(() =>
@@ -407,7 +407,7 @@ public class LocalGameViewModel : ObservableObject
                if (netLocalGameSearch.CurrentRespose.IsSuccessful)
                {
                    if (netLocalGameSearch.GamesRs?.Games?.Any() ?? false)
-                       temp_games.AddRange(netLocalGameSearch.GamesRs.Games);
+                       found_games.AddRange(netLocalGameSearch.GamesRs.Games);
                    search_status = true;
                }
                stopWatch.Stop();
@@ -485,7 +485,7 @@ public class LocalGameViewModel : ObservableObject
             return;
         }
 
-        if (temp_games?.Any()==true)
+        if (found_games?.Any()==true)
         {
             // The placeholder is taken out of the copy so that it does not count as an existing
             // game when new games are worked out.
@@ -496,7 +496,7 @@ public class LocalGameViewModel : ObservableObject
                 currentgames.Remove(currentgames.First(x => x.ID == "-1"));
             }
 
-            var new_install_game = temp_games?.Except<OPGameInfo>(currentgames, new GameInfoComparer()).ToList();
+            var new_install_game = found_games?.Except<OPGameInfo>(currentgames, new GameInfoComparer()).ToList();
 
 
 
@@ -530,13 +530,13 @@ public class LocalGameViewModel : ObservableObject
                 {
 
                         // expose_column is the 1-based position in the list of new games. The
-                        // placeholder is never among temp_games, so the removal below finds
+                        // placeholder is never among found_games, so the removal below finds
                         // nothing. int.Parse throws if a game ID is not numeric.
-                        var copycurrentgames = new List<OPGameInfo>(new_install_game);
+                        var new_games_copy = new List<OPGameInfo>(new_install_game);
 
-                        if (copycurrentgames.ToList().Any(x => x.ID == "-1"))
+                        if (new_games_copy.ToList().Any(x => x.ID == "-1"))
                         {
-                            copycurrentgames.Remove(copycurrentgames.First(x => x.ID == "-1"));
+                            new_games_copy.Remove(new_games_copy.First(x => x.ID == "-1"));
                         }
 
                         new_install_game.ForEach(ng =>
@@ -548,7 +548,7 @@ public class LocalGameViewModel : ObservableObject
                             {
                                 current_page = BIAppPage.LOCAL_INSTALLED_GAME_PAGE,
                                 expose_row = "1",
-                                expose_column = (copycurrentgames.IndexOf(ng) + 1).ToString(),
+                                expose_column = (new_games_copy.IndexOf(ng) + 1).ToString(),
                                 game_name = ng.Name,
                                 id = int.Parse(ng.ID),
                                 content_type = BIContentType.GAME.GetDescription()
@@ -605,17 +605,17 @@ public class LocalGameViewModel : ObservableObject
 
         var queryStrings = LocalGameInfoSource.Select(game => game.ID);
 
-        var dquery = queryStrings.ToList();
+        var gameIds = queryStrings.ToList();
 
         // The placeholder ID is not sent to the server.
-        dquery.Remove("-1");
+        gameIds.Remove("-1");
 
         if (!queryStrings.Any()) return;
 
      
         var task = Task.Run(() =>
         {
-            var netBatchGame = new NetBatchGame(dquery);
+            var netBatchGame = new NetBatchGame(gameIds);
             netBatchGame.Fire();
             return netBatchGame;
         });
@@ -630,9 +630,9 @@ public class LocalGameViewModel : ObservableObject
                 Log.Logger.Information($"update local game count{task.Result.GamesRs?.Games?.Count}");
                 foreach (var game in task.Result.GamesRs.Games)
                 {
-                    var index = LocalGameInfoSource.FirstOrDefault(x => x.ID == game.ID);
-                    if (index != null)
-                        LocalGameInfoSource[LocalGameInfoSource.IndexOf(index)] = game;
+                    var savedGame = LocalGameInfoSource.FirstOrDefault(x => x.ID == game.ID);
+                    if (savedGame != null)
+                        LocalGameInfoSource[LocalGameInfoSource.IndexOf(savedGame)] = game;
                 }
 
                 _ = Paging();
@@ -940,15 +940,15 @@ public class LocalGameViewModel : ObservableObject
         {
             if (LocalGameInfoSource.Any())
             {
-                ObservableCollection<LocalPageMode> pkPageMode = new();
+                ObservableCollection<LocalPageMode> pages = new();
 
                 var pageHelper = new PageHelper<OPGameInfo>(4, LocalGameInfoSource.ToList());
                 for (int i = 0; i < pageHelper.Pagecount; i++)
                 {
-                    pkPageMode.Add(new LocalPageMode() { CurrentPageSource = new ObservableCollection<OPGameInfo>(pageHelper.PageGo(i)) });
+                    pages.Add(new LocalPageMode() { CurrentPageSource = new ObservableCollection<OPGameInfo>(pageHelper.PageGo(i)) });
                 }
 
-                LocalPageSource = pkPageMode;
+                LocalPageSource = pages;
             }
             else
             {

@@ -133,13 +133,13 @@ namespace welrario.MVVM
         private void GameListScrollChanged(ScrollChangedEventArgs e)
         {
             if (LoadGameStatus) return;
-            var item = e.Source as ScrollViewer;
-            if (item?.VerticalOffset == item?.ScrollableHeight)
+            var scrollViewer = e.Source as ScrollViewer;
+            if (scrollViewer?.VerticalOffset == scrollViewer?.ScrollableHeight)
             {
                 LoadGames(CurrentTag,true,GamePlatformTag);
             }
-            var List = item.GetParentObject<CustomListBox>();
-            List.CheckItemsVisibility(GameExposeSource, BusinessObjectConverters.PlatformExposureConvereter(CurrentTag,GamePlatformTag).GetDescription(),BIAppPage._6_3_网游大厅_精选_分享);
+            var listBox = scrollViewer.GetParentObject<CustomListBox>();
+            listBox.CheckItemsVisibility(GameExposeSource, BusinessObjectConverters.PlatformExposureConvereter(CurrentTag,GamePlatformTag).GetDescription(),BIAppPage._6_3_网游大厅_精选_分享);
         }
         /// <summary>
         /// Sends every exposure from this visit as one batch, then empties the list so the next
@@ -161,11 +161,11 @@ namespace welrario.MVVM
         /// </summary>
         private void OPPageLoaded(object o)
         {
-            var platform = ViewModelLocator.UserMainPageVM.HistoryPage.Last();
+            var frontPage = ViewModelLocator.UserMainPageVM.HistoryPage.Last();
             var pageLog = new PageViewEvent(new BIExposeInfo()
             {
                 current_page = BIAppPage._6_3_网游大厅_精选_分享,
-                front_page = BusinessObjectConverters.GetBIPage(platform)
+                front_page = BusinessObjectConverters.GetBIPage(frontPage)
             });
             OPLogHelper.PostOpLog(pageLog, ViewModelLocator.UserInfoVM?.UserInfo);
             currentGameListBox = o as CustomListBox;
@@ -202,9 +202,9 @@ namespace welrario.MVVM
                     {
                         // Expects an earlier selection; RemovedItems is empty if nothing was
                         // selected before.
-                        var eitem = e.RemovedItems[0] as RadioBottonListItem;
+                        var previousItem = e.RemovedItems[0] as RadioBottonListItem;
                         item.IsSelected = false;
-                        eitem.IsSelected = true;
+                        previousItem.IsSelected = true;
                         return;
                     }
                 }
