@@ -160,14 +160,14 @@ namespace welrario
 			var pageenum = ViewModelLocator.UserMainPageVM.HistoryPage.Last();
 			// The last HistoryPage entry is logged as the front page, together with the current
 			// page.
-			var vm = new accelerlib.OpLog.PageViewEvent(
+			var pageView = new accelerlib.OpLog.PageViewEvent(
 						new accelerlib.OpLog.Model.BIExposeInfo()
 						{
 							current_page = ViewModelLocator.MainVM.CurrentPage.GetBIPage(),
 							enter_way = accelerlib.OpLog.Model.BIPageEnterWay.self,
 							front_page = pageenum.GetBIPage(),
 						});
-			OPLogHelper.PostOpLog(vm, ViewModelLocator.UserInfoVM?.UserInfo);
+			OPLogHelper.PostOpLog(pageView, ViewModelLocator.UserInfoVM?.UserInfo);
 
 			// The window is shown only after both events are posted.
 			WinShow();

@@ -143,7 +143,7 @@ namespace welrario.MVVM
             var temp_publicpath = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + Path.GetFileNameWithoutExtension(Path.GetRandomFileName()));
             // The URL, install path and temp path are Base64 of their UTF-8 bytes. Spaces are
             // stripped from the content, and UID is null when there is no user info.
-            var umd = new UpdaterModel()
+            var updaterModel = new UpdaterModel()
             {
                 AppName = app_name,
                 InstallerURL = Convert.ToBase64String(Encoding.UTF8.GetBytes(UpdateTestDownloadUrl)),
@@ -158,7 +158,7 @@ namespace welrario.MVVM
             // Inner quotes are escaped and the JSON is wrapped in quotes, so it reaches the
             // updater as one argument. For example, {"AppName":"opstart.exe"} becomes
             // "{\"AppName\":\"opstart.exe\"}".
-            var json_str = SerializationHelper.GetSerialization(umd).Replace("\"", "\\\"");
+            var json_str = SerializationHelper.GetSerialization(updaterModel).Replace("\"", "\\\"");
 
             var str_bulider = new StringBuilder();
             str_bulider.Append($"\"{json_str}\"");

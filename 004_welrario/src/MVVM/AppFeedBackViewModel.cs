@@ -79,7 +79,7 @@ namespace welrario.MVVM
                 var key = $"{ViewModelLocator.UserInfoVM.UserInfo.Rid}-{DateTime.Now.ToString("yyyyMMddHHmmss")}.zip";
                 var filePath = Directory.GetCurrentDirectory() + @"\" + key;
                 IsFeedbacking = true;
-                var cv = await Task.Run<NetFeedback>(async () =>
+                var feedback = await Task.Run<NetFeedback>(async () =>
                 {
                     try
                     {
@@ -184,7 +184,7 @@ namespace welrario.MVVM
                     }
                 });
                 IsFeedbacking = false;
-                if (cv?.OPRes.Code == 1)
+                if (feedback?.OPRes.Code == 1)
                 {
                     ShowMsg("提交成功！");
                     CloseWin();

@@ -102,8 +102,8 @@ namespace welrario.MVVM
             CloseGUI = OPNetGlobalSetting.MK.GetBooleanOrDefault("close_gui", false);
             // The key is the enum member's description; any value above 0 means the user asked not
             // to see the system proxy hint again.
-            int lastu = OPNetGlobalSetting.MK.GetInt32OrDefault(MsgBoxMsgType.system_proxy.GetDescription(), 0);
-            NotHintSystemProxy = lastu > 0;
+            int noPromptState = OPNetGlobalSetting.MK.GetInt32OrDefault(MsgBoxMsgType.system_proxy.GetDescription(), 0);
+            NotHintSystemProxy = noPromptState > 0;
         }
         private void WinClose()
         {
@@ -117,8 +117,8 @@ namespace welrario.MVVM
         public void AutoStartupInit()
         {
             // 值不存在，引导设置开启自启动
-            bool is_auto = OPNetGlobalSetting.MK.TryGetBoolean("auto_startup", out _);
-            if(is_auto == false)
+            bool has_auto_startup = OPNetGlobalSetting.MK.TryGetBoolean("auto_startup", out _);
+            if(has_auto_startup == false)
             {
                 AddStartingTask();
                 OPNetGlobalSetting.MK.Set("auto_startup", true);
@@ -149,8 +149,8 @@ namespace welrario.MVVM
             }
 
 
-            int tooutray = OPNetGlobalSetting.MK.GetInt32OrDefault("totray", 1);
-            if (tooutray != Totray)
+            int storedTotray = OPNetGlobalSetting.MK.GetInt32OrDefault("totray", 1);
+            if (storedTotray != Totray)
             {
                 OPNetGlobalSetting.MK.Set("totray", Totray);
                 if (Totray == 0)
@@ -171,10 +171,10 @@ namespace welrario.MVVM
             
             OPNetGlobalSetting.MK.TrySet("close_gui", CloseGUI);
             OPNetGlobalSetting.MK.TrySet("acc_node_mode", AccNodeMode);
-            int lastu = OPNetGlobalSetting.MK.GetInt32OrDefault(MsgBoxMsgType.system_proxy.GetDescription(), 0);
+            int noPromptState = OPNetGlobalSetting.MK.GetInt32OrDefault(MsgBoxMsgType.system_proxy.GetDescription(), 0);
             // This only clears the flag, so unticking brings the hint back; ticking it here never
             // sets the flag.
-            if(lastu > 0 && NotHintSystemProxy == false)
+            if(noPromptState > 0 && NotHintSystemProxy == false)
             {
                 OPNetGlobalSetting.MK.TrySet(MsgBoxMsgType.system_proxy.GetDescription(), 0);
             }

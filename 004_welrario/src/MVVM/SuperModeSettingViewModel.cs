@@ -121,12 +121,12 @@ namespace welrario.MVVM
         {
             if (OPNetGlobalSetting.MK.TryGetString("super_mode_setting", out var ssetting))
             {
-                var temp = SerializationHelper.ScriptDeserialize<SuperGlobalSetting>(ssetting);
+                var stored = SerializationHelper.ScriptDeserialize<SuperGlobalSetting>(ssetting);
 
-                GameProxySetting = temp.ProxyList.Find(x => x.Type == 0);
-                SiteProxySetting = temp.ProxyList.Find(x=>x.Type== 1);
-                TcpDebug= temp.TcpDebug;
-                RemoteDns= temp.RemoteDns;
+                GameProxySetting = stored.ProxyList.Find(x => x.Type == 0);
+                SiteProxySetting = stored.ProxyList.Find(x=>x.Type== 1);
+                TcpDebug= stored.TcpDebug;
+                RemoteDns= stored.RemoteDns;
             }
         }
         /// <summary>

@@ -353,9 +353,9 @@ namespace welrario.MVVM
 
             // 数据转换
             NetUserMessageList req = task.Result;
-            System.Collections.Generic.List<UserMessageInfo> tmpUserMsg = [];
-            var tmpUserMsgData = req.Megs?.userMessages;
-            tmpUserMsg.AddRange(UserMessages.ToList());
+            System.Collections.Generic.List<UserMessageInfo> mergedMsgs = [];
+            var fetchedMsgs = req.Megs?.userMessages;
+            mergedMsgs.AddRange(UserMessages.ToList());
 
             if (req.CurrentRespose?.IsSuccessful ?? false)
             {
@@ -364,33 +364,33 @@ namespace welrario.MVVM
                 // list stays as it is (with the local messages when logged in).
                 if (req.Megs is not null && req.Megs.userMessages?.Any() == true)
                 {
-                    tmpUserMsg.AddRange(tmpUserMsgData!);
+                    mergedMsgs.AddRange(fetchedMsgs!);
                 }
             }
 
             if (ViewModelLocator.UserInfoVM.LoginState == LoginStatus.Login)
             {
                 // 如果本地保存的消息存在 则一起处理
-                var remoteMsgs = OPNetGlobalSetting.GetCurrentUserLocalMsgs(ViewModelLocator.UserInfoVM.UserInfo.Rid!.ToString());
-                tmpUserMsg.AddRange(remoteMsgs!);
+                var localMsgs = OPNetGlobalSetting.GetCurrentUserLocalMsgs(ViewModelLocator.UserInfoVM.UserInfo.Rid!.ToString());
+                mergedMsgs.AddRange(localMsgs!);
 
-                if (tmpUserMsgData != null)
+                if (fetchedMsgs != null)
                 {
                     // Only messages from this batch that are addressed to a user (Rid > 0) are
                     // passed to local storage.
-                    var targetuserids = tmpUserMsgData.Any(x => x.UserTarget.Rid > 0);
-                    if (targetuserids)
+                    var anyForUser = fetchedMsgs.Any(x => x.UserTarget.Rid > 0);
+                    if (anyForUser)
                     {
-                        OPNetGlobalSetting.SetCurrentUserLocalMsgs(ViewModelLocator.UserInfoVM.UserInfo.Rid!.ToString(), tmpUserMsgData.FindAll(x => x.UserTarget.Rid > 0));
+                        OPNetGlobalSetting.SetCurrentUserLocalMsgs(ViewModelLocator.UserInfoVM.UserInfo.Rid!.ToString(), fetchedMsgs.FindAll(x => x.UserTarget.Rid > 0));
                     }
                 }
             }
 
             // 去重
-            tmpUserMsg = tmpUserMsg.Distinct(x => x.ID).ToList();
+            mergedMsgs = mergedMsgs.Distinct(x => x.ID).ToList();
 
             // 数据处理 处理完成后是新数据返回最新消息
-            UserMessages = new(tmpUserMsg.OrderByDescending(x => int.Parse(x.ID)).ToList());
+            UserMessages = new(mergedMsgs.OrderByDescending(x => int.Parse(x.ID)).ToList());
 
             if (ViewModelLocator.UserInfoVM.LoginState == LoginStatus.Login)
             {

@@ -175,8 +175,8 @@ namespace welrario.MVVM
             {
                 LoginMode = UserLoginMode.PWD;
             }
-            var v = new PageViewEvent(new BIExposeInfo { current_page = LoginMode == UserLoginMode.PWD ? BIAppPage.LoginPwd : BIAppPage.LoginMessage });
-            OPLogHelper.PostOpLog(v, ViewModelLocator.UserInfoVM?.UserInfo);
+            var pageView = new PageViewEvent(new BIExposeInfo { current_page = LoginMode == UserLoginMode.PWD ? BIAppPage.LoginPwd : BIAppPage.LoginMessage });
+            OPLogHelper.PostOpLog(pageView, ViewModelLocator.UserInfoVM?.UserInfo);
         }
 
 
@@ -202,8 +202,8 @@ namespace welrario.MVVM
             }
             ViewModelLocator.UserMainPageVM.HistoryPage.Last();
 
-            var v = new PageViewEvent(new BIExposeInfo { current_page = LoginMode == UserLoginMode.PWD ? BIAppPage.LoginPwd : BIAppPage.LoginMessage });
-            OPLogHelper.PostOpLog(v, ViewModelLocator.UserInfoVM?.UserInfo);
+            var pageView = new PageViewEvent(new BIExposeInfo { current_page = LoginMode == UserLoginMode.PWD ? BIAppPage.LoginPwd : BIAppPage.LoginMessage });
+            OPLogHelper.PostOpLog(pageView, ViewModelLocator.UserInfoVM?.UserInfo);
         }
         // 用户登录需要的账号检测
         private async void UserLogin()

@@ -58,7 +58,7 @@ namespace welrario.MVVM {
 
         #region private
 
-        MiniblinkBrowser browserBrowser { get; set; }
+        MiniblinkBrowser browser { get; set; }
         private string QrSourceUrl { get; set; }
         private string WeChatUrl { get; set; }
 
@@ -102,8 +102,8 @@ namespace welrario.MVVM {
 
             //页面加载完成
             UserWeChatLogin page = wechat_page.Source as UserWeChatLogin;
-            browserBrowser = page.webbrows;
-            browserBrowser.DocumentReady += BrowserBrowser_DocumentReady;
+            browser = page.webbrows;
+            browser.DocumentReady += Browser_DocumentReady;
 
             // Fires once, 500 ms after load, on a pool thread, so the QR URL fetch does not block
             // the UI. With AutoReset false there is no automatic retry.
@@ -119,7 +119,7 @@ namespace welrario.MVVM {
         private void GoPwLogin() {
             ViewModelLocator.LoginRegisterVM.JumpPage(UserInfoPageEnum.Login);
         }
-        private void BrowserBrowser_DocumentReady(object sender, Miniblink.DocumentReadyEventArgs e) {
+        private void Browser_DocumentReady(object sender, Miniblink.DocumentReadyEventArgs e) {
             // The poll timer and its handler are set up only once. Later DocumentReady events,
             // such as the one after the redirect away from WeChat, only restart it. After Dispose
             // the timer is null, so nothing starts.
@@ -144,13 +144,13 @@ namespace welrario.MVVM {
                     if (CheckTokenFinish) {
                         return;
                     }
-                    var url = browserBrowser?.Url;
-                    var html = browserBrowser.HTML;
+                    var url = browser?.Url;
+                    var html = browser.HTML;
                     // Still on the WeChat QR page, so refresh the image and scan status. Any other
                     // URL means the page has redirected after a scan.
                     if (url.ContainsEx("weixin.qq.com", StringComparison.OrdinalIgnoreCase)) {
                         try {
-                            if (!string.IsNullOrWhiteSpace(browserBrowser.DocumentTitle)) {
+                            if (!string.IsNullOrWhiteSpace(browser.DocumentTitle)) {
                                 HtmlDocument doc = new HtmlDocument();
                                 doc.LoadHtml(html);
                                 var wrp_code = doc.DocumentNode.SelectNodes("//div [@class='wrp_code']");
@@ -221,8 +221,8 @@ namespace welrario.MVVM {
                         SetInfoText("正在验证登录信息...");
 
                         DispatcherHelper.CheckBeginInvokeOnUI(() => {
-                            weburl = browserBrowser?.Url;
-                            Serilog.Log.Logger.Debug("check url :" + browserBrowser?.Url?.Split('?')[0]);
+                            weburl = browser?.Url;
+                            Serilog.Log.Logger.Debug("check url :" + browser?.Url?.Split('?')[0]);
                         });
                         // Only a URL with a code parameter triggers the check. Otherwise the next
                         // tick looks again.
@@ -353,7 +353,7 @@ namespace welrario.MVVM {
                         }
                         DispatcherHelper.CheckBeginInvokeOnUI(() => {
                             try {
-                                browserBrowser.LoadUri(WeChatUrl);
+                                browser.LoadUri(WeChatUrl);
                             }
                             catch (Exception ex) {
                                 Serilog.Log.Logger.Error(ex, MethodBase.GetCurrentMethod().Name);
