@@ -98,7 +98,7 @@ namespace welrario.MVVM
             });
             TestUpdateCommand = new RelayCommand(() =>
             {
-                UpdateTest(true, out var r);
+                UpdateTest(true, out _);
             });
         }
 

@@ -94,7 +94,7 @@ namespace welrario.MVVM
                             foreach (var item in Directory.GetFiles(local_log_path, "*.*"))
                             {
                                 var temp_file_path = temp_log_path + Path.GetFileName(item);
-                                DirectoryHelper.FileCopy(item, temp_file_path, out var ss);
+                                DirectoryHelper.FileCopy(item, temp_file_path, out _);
                             }
                         }
 
