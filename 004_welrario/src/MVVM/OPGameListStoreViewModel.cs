@@ -26,7 +26,7 @@ namespace welrario.MVVM
         {
             return type switch
             {
-                GameTabType.HOT => HostGames.CurrentPage,
+                GameTabType.HOT => HotGames.CurrentPage,
                 GameTabType.NEW => NewGames.CurrentPage,
                 GameTabType.FREE => FreeGames.CurrentPage,
                 GameTabType.DOWN => DownGames.CurrentPage,
@@ -53,7 +53,7 @@ namespace welrario.MVVM
         {
             return type switch
             {
-                GameTabType.HOT => HostGames,
+                GameTabType.HOT => HotGames,
                 GameTabType.NEW => NewGames,
                 GameTabType.FREE=> FreeGames,
                 GameTabType.DOWN => DownGames,
@@ -115,7 +115,7 @@ namespace welrario.MVVM
 
 
 
-        public GameListEntity HostGames { get; private set;  } = new GameListEntity();
+        public GameListEntity HotGames { get; private set;  } = new GameListEntity();
         public GameListEntity FreeGames { get; private set;  } = new GameListEntity();
         public GameListEntity NewGames { get; private set;  } = new GameListEntity();
         public GameListEntity DownGames { get; private set;  } = new GameListEntity();
