@@ -163,15 +163,15 @@ namespace welrario.MVVM
         {
             OPLogHelper.PostOpLog(new ClickButtonEvent(new BIButtonExposeInfo(BIAppPage.PAGE_USER_HOME, BIShowWindowType.window_main, BIControlType.NotifyIcon, BIControlFunType.fun_notifyIconShow)), ViewModelLocator.UserInfoVM?.UserInfo);
             MainWindow win = WindowManagementHelper.GetWin<MainWindow>(WindowsResources.AccelerMain);
-            MainPageEnum pEnum = ViewModelLocator.UserMainPageVM.HistoryPage.Last<MainPageEnum>();
+            MainPageEnum frontPage = ViewModelLocator.UserMainPageVM.HistoryPage.Last<MainPageEnum>();
             //记录tray唤醒
-            var page = new PageViewEvent(new()
+            var pageView = new PageViewEvent(new()
             {
                 current_page = welrario.UI.Converter.BusinessObjectConverters.GetBIPage(ViewModelLocator.MainVM.CurrentPage),
                 enter_way = BIPageEnterWay.widow_main_open,
-                front_page = welrario.UI.Converter.BusinessObjectConverters.GetBIPage(pEnum),
+                front_page = welrario.UI.Converter.BusinessObjectConverters.GetBIPage(frontPage),
             });
-            OPLogHelper.PostOpLog(page, ViewModelLocator.UserInfoVM?.UserInfo);
+            OPLogHelper.PostOpLog(pageView, ViewModelLocator.UserInfoVM?.UserInfo);
             win.WinShow();
         }
 
@@ -442,15 +442,15 @@ namespace welrario.MVVM
             WindowManagementHelper.GetWin<MainWindow>(WindowsResources.AccelerMain).Dispatcher.InvokeAsync(() =>
             {
                 MainWindow win = WindowManagementHelper.GetWin<MainWindow>(WindowsResources.AccelerMain);
-                MainPageEnum pEnum = ViewModelLocator.UserMainPageVM.HistoryPage.Last<MainPageEnum>();
+                MainPageEnum frontPage = ViewModelLocator.UserMainPageVM.HistoryPage.Last<MainPageEnum>();
                 //记录tray唤醒
-                var page = new PageViewEvent(new()
+                var pageView = new PageViewEvent(new()
                 {
                     current_page = welrario.UI.Converter.BusinessObjectConverters.GetBIPage(CurrentPage),
                     enter_way = BIPageEnterWay.widow_main_open,
-                    front_page = welrario.UI.Converter.BusinessObjectConverters.GetBIPage(pEnum),
+                    front_page = welrario.UI.Converter.BusinessObjectConverters.GetBIPage(frontPage),
                 });
-                OPLogHelper.PostOpLog(page, ViewModelLocator.UserInfoVM?.UserInfo);
+                OPLogHelper.PostOpLog(pageView, ViewModelLocator.UserInfoVM?.UserInfo);
                 win.WinShow();
             });
         }
