@@ -59,8 +59,7 @@ namespace welrario
                 // the splash is shown. The stopwatch times only that check.
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
-                bool shutDown = false;
-                shutDown = accelerlib.AppHelper.UpdateVersion(accelerlib.AppHelper.GetChannel(),
+                bool shutDown = accelerlib.AppHelper.UpdateVersion(accelerlib.AppHelper.GetChannel(),
                     accelerlib.AppHelper.GetSecondChannel(), accelerlib.AppHelper.GetVersion(),
                     "beta", "");
                 sw.Stop();
@@ -132,7 +131,8 @@ namespace welrario
                 second_channel_name: AppHelper.GetSecondChannel(),
                 original_channel_name: AppHelper.GetOriginalChannel());
 
-            // The NativeWindow (message target of J2/J3) and the UI dispatcher are set up here.
+            // The NativeWindow (target of the activate and close messages) and the UI dispatcher
+            // are set up here.
             App app = new App();
             Err_Hook(app);
             app.Exit += App_Exit;
@@ -373,7 +373,7 @@ namespace welrario
                 if (ViewModelLocator.AccServiceVM?.GameAccStatus == AccStatus.RUNNING)
                 {
                     Log.Logger.Information("app exit stop acc");
-                    // The action type is UserClose when CloseType casts to 0, and AppExit
+                    // The action type is UserClose when CloseType is close_button, and AppExit
                     // otherwise.
                     ViewModelLocator.AccServiceVM.StopAcc(ViewModelLocator.AccServiceVM.CurrentAccGame, ViewModelLocator.AccServiceVM.CurrentNodeInfo, ViewModelLocator.AccServiceVM.CurrentAccArea, new AppErrInfo()
                     {
@@ -381,7 +381,7 @@ namespace welrario
                     }, new BIGameAccImportInfo()
                     {
                         current_page = BusinessObjectConverters.GetBIPage(BusinessObjectConverters.GetCurrentPage()),
-                        action_type = (int)ViewModelLocator.MainVM.CloseType == 0 ? EnumHelper.GetDescription(BIAccActionType.UserClose) : EnumHelper.GetDescription(BIAccActionType.AppExit),
+                        action_type = ViewModelLocator.MainVM.CloseType == AppCloseType.close_button ? EnumHelper.GetDescription(BIAccActionType.UserClose) : EnumHelper.GetDescription(BIAccActionType.AppExit),
                     });
                 }
                 Log.Logger.Information("app exit");
@@ -407,8 +407,7 @@ namespace welrario
             });
             TaskScheduler.UnobservedTaskException += (sender, err) =>
             {
-                var error = err.Exception;
-                Log.Logger.Error(error, "unobserved_task");
+                Log.Logger.Error(err.Exception, "unobserved_task");
                 // Marking the exception observed makes the runtime treat it as handled.
                 err.SetObserved();
             };

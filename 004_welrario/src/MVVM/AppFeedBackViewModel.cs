@@ -79,7 +79,7 @@ namespace welrario.MVVM
                 var key = $"{ViewModelLocator.UserInfoVM.UserInfo.Rid}-{DateTime.Now.ToString("yyyyMMddHHmmss")}.zip";
                 var filePath = Directory.GetCurrentDirectory() + @"\" + key;
                 IsFeedbacking = true;
-                var cv = await Task.Run<NetFeedback>(async () =>
+                var feedback = await Task.Run<NetFeedback>(async () =>
                 {
                     try
                     {
@@ -94,7 +94,7 @@ namespace welrario.MVVM
                             foreach (var item in Directory.GetFiles(local_log_path, "*.*"))
                             {
                                 var temp_file_path = temp_log_path + Path.GetFileName(item);
-                                DirectoryHelper.FileCopy(item, temp_file_path, out var ss);
+                                DirectoryHelper.FileCopy(item, temp_file_path, out _);
                             }
                         }
 
@@ -184,7 +184,7 @@ namespace welrario.MVVM
                     }
                 });
                 IsFeedbacking = false;
-                if (cv?.OPRes.Code == 1)
+                if (feedback?.OPRes.Code == 1)
                 {
                     ShowMsg("提交成功！");
                     CloseWin();
@@ -249,8 +249,7 @@ namespace welrario.MVVM
                            if (result.Code == 200)
                            {
                                var file = JToken.Parse(result.Text).GetJSONValue<string>("key");
-                               var userFileUrl = getqtoken.QiNiuToken.Domain + file;
-                               return userFileUrl;
+                               return getqtoken.QiNiuToken.Domain + file;
                            }
                        }
 

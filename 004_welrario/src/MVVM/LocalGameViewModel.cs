@@ -220,7 +220,7 @@ public class LocalGameViewModel : ObservableObject
     {
         // The scroll comes from the ScrollViewer inside the list. CheckItemsVisibility adds the
         // items now in view to GameExposeSource.
-        var customListBox = (e.Source as ScrollViewer).GetParentObject<CustomListBox>() as CustomListBox;
+        var customListBox = (e.Source as ScrollViewer).GetParentObject<CustomListBox>();
 
         BusinessObjectConverters.CheckItemsVisibility(customListBox, GameExposeSource, BIExposureSite.LIBRARY_SCROLL_LIST.GetDescription(), BIAppPage.LOCAL_INSTALLED_GAME_PAGE);
     }
@@ -317,7 +317,7 @@ public class LocalGameViewModel : ObservableObject
         var stopWatch = new Stopwatch();
         stopWatch.Start();
 
-        List<OPGameInfo> temp_games = new();
+        List<OPGameInfo> found_games = new();
         bool search_status = false;
         long scanTime = 0;
         await Task.Factory.StartNew(() =>
@@ -356,19 +356,19 @@ public class LocalGameViewModel : ObservableObject
                       switch (launcher.Type)
                       {
                           case LauncherType.steam:
-                              platforms_games.Add(new { type = 4, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.steam, appid = game.Id });
                               break;
                           case LauncherType.epic:
-                              platforms_games.Add(new { type = 7, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.epic, appid = game.Id });
                               break;
                           case LauncherType.origin:
-                              platforms_games.Add(new { type = 6, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.origin, appid = game.Id });
                               break;
                           case LauncherType.ubi:
-                              platforms_games.Add(new { type = 10, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.ubi, appid = game.Id });
                               break;
                           case LauncherType.battle:
-                              platforms_games.Add(new { type = 8, appid = game.Id });
+                              platforms_games.Add(new { type = (int)LauncherType.battle, appid = game.Id });
                               break;
                       }
                   }
@@ -403,11 +403,11 @@ public class LocalGameViewModel : ObservableObject
               // The search gets both the launcher games and the shortcut file names. search_status
               // only becomes true when the response is successful, even if it holds no games.
               var netLocalGameSearch = new NetLocalGameSearch(platforms_games, local_links);
-               (netLocalGameSearch as OPNetBase)?.Fire();
+               netLocalGameSearch.Fire();
                if (netLocalGameSearch.CurrentRespose.IsSuccessful)
                {
                    if (netLocalGameSearch.GamesRs?.Games?.Any() ?? false)
-                       temp_games.AddRange(netLocalGameSearch.GamesRs.Games);
+                       found_games.AddRange(netLocalGameSearch.GamesRs.Games);
                    search_status = true;
                }
                stopWatch.Stop();
@@ -426,7 +426,7 @@ public class LocalGameViewModel : ObservableObject
                        try
                        {
                            var netLocalGameSearchEx = new NetLocalGameSearchEx(platforms_games, local_links);
-                           (netLocalGameSearchEx as OPNetBase)?.Fire();
+                           netLocalGameSearchEx.Fire();
                            if (netLocalGameSearchEx.CurrentRespose.IsSuccessful)
                            {
                                if (netLocalGameSearch.CurrentRespose.IsSuccessful)
@@ -485,7 +485,7 @@ public class LocalGameViewModel : ObservableObject
             return;
         }
 
-        if (temp_games?.Any()==true)
+        if (found_games?.Any()==true)
         {
             // The placeholder is taken out of the copy so that it does not count as an existing
             // game when new games are worked out.
@@ -496,7 +496,7 @@ public class LocalGameViewModel : ObservableObject
                 currentgames.Remove(currentgames.First(x => x.ID == "-1"));
             }
 
-            var new_install_game = temp_games?.Except<OPGameInfo>(currentgames, new GameInfoComparer()).ToList();
+            var new_install_game = found_games?.Except<OPGameInfo>(currentgames, new GameInfoComparer()).ToList();
 
 
 
@@ -530,13 +530,13 @@ public class LocalGameViewModel : ObservableObject
                 {
 
                         // expose_column is the 1-based position in the list of new games. The
-                        // placeholder is never among temp_games, so the removal below finds
+                        // placeholder is never among found_games, so the removal below finds
                         // nothing. int.Parse throws if a game ID is not numeric.
-                        var copycurrentgames = new List<OPGameInfo>(new_install_game);
+                        var new_games_copy = new List<OPGameInfo>(new_install_game);
 
-                        if (copycurrentgames.ToList().Any(x => x.ID == "-1"))
+                        if (new_games_copy.ToList().Any(x => x.ID == "-1"))
                         {
-                            copycurrentgames.Remove(copycurrentgames.First(x => x.ID == "-1"));
+                            new_games_copy.Remove(new_games_copy.First(x => x.ID == "-1"));
                         }
 
                         new_install_game.ForEach(ng =>
@@ -548,7 +548,7 @@ public class LocalGameViewModel : ObservableObject
                             {
                                 current_page = BIAppPage.LOCAL_INSTALLED_GAME_PAGE,
                                 expose_row = "1",
-                                expose_column = (copycurrentgames.IndexOf(ng) + 1).ToString(),
+                                expose_column = (new_games_copy.IndexOf(ng) + 1).ToString(),
                                 game_name = ng.Name,
                                 id = int.Parse(ng.ID),
                                 content_type = BIContentType.GAME.GetDescription()
@@ -605,18 +605,18 @@ public class LocalGameViewModel : ObservableObject
 
         var queryStrings = LocalGameInfoSource.Select(game => game.ID);
 
-        var dquery = queryStrings.ToList();
+        var gameIds = queryStrings.ToList();
 
         // The placeholder ID is not sent to the server.
-        dquery.Remove("-1");
+        gameIds.Remove("-1");
 
         if (!queryStrings.Any()) return;
 
      
         var task = Task.Run(() =>
         {
-            var netBatchGame = new NetBatchGame(dquery);
-            (netBatchGame as OPNetBase)?.Fire();
+            var netBatchGame = new NetBatchGame(gameIds);
+            netBatchGame.Fire();
             return netBatchGame;
         });
 
@@ -630,9 +630,9 @@ public class LocalGameViewModel : ObservableObject
                 Log.Logger.Information($"update local game count{task.Result.GamesRs?.Games?.Count}");
                 foreach (var game in task.Result.GamesRs.Games)
                 {
-                    var index = LocalGameInfoSource.FirstOrDefault(x => x.ID == game.ID);
-                    if (index != null)
-                        LocalGameInfoSource[LocalGameInfoSource.IndexOf(index)] = game;
+                    var savedGame = LocalGameInfoSource.FirstOrDefault(x => x.ID == game.ID);
+                    if (savedGame != null)
+                        LocalGameInfoSource[LocalGameInfoSource.IndexOf(savedGame)] = game;
                 }
 
                 _ = Paging();
@@ -773,10 +773,9 @@ public class LocalGameViewModel : ObservableObject
     /// <param name="index"></param>
     public void InsertLocalGameInfo(OPGameInfo game, int index = 0)
     {
-        OPGameInfo gameInfo = game;
-        if (LocalGameInfoSource.Any(x => x.ID == gameInfo.ID))
+        if (LocalGameInfoSource.Any(x => x.ID == game.ID))
         {
-            LocalGameInfoSource.Remove(LocalGameInfoSource.First(x => x.ID == gameInfo.ID));
+            LocalGameInfoSource.Remove(LocalGameInfoSource.First(x => x.ID == game.ID));
         }
         LocalGameInfoSource.Insert(index, game);
 
@@ -941,15 +940,15 @@ public class LocalGameViewModel : ObservableObject
         {
             if (LocalGameInfoSource.Any())
             {
-                ObservableCollection<LocalPageMode> pkPageMode = new();
+                ObservableCollection<LocalPageMode> pages = new();
 
                 var pageHelper = new PageHelper<OPGameInfo>(4, LocalGameInfoSource.ToList());
                 for (int i = 0; i < pageHelper.Pagecount; i++)
                 {
-                    pkPageMode.Add(new LocalPageMode() { CurrentPageSource = new ObservableCollection<OPGameInfo>(pageHelper.PageGo(i)) });
+                    pages.Add(new LocalPageMode() { CurrentPageSource = new ObservableCollection<OPGameInfo>(pageHelper.PageGo(i)) });
                 }
 
-                LocalPageSource = pkPageMode;
+                LocalPageSource = pages;
             }
             else
             {
